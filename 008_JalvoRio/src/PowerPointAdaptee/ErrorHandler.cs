@@ -1,0 +1,34 @@
+using System;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Dispatcher;
+using JalvoRio.ErrorHandler;
+
+namespace JalvoRio.PowerPointAdaptee
+{
+	public class ErrorHandler : IErrorHandler
+    {
+        public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
+        {
+            HandleError(error);
+        }
+
+        public bool HandleError(Exception error)
+        {
+			GardaTro.HandleUnexpectedException(error, null);
+
+            System.Diagnostics.Trace.TraceError("Caught WCF error: {0}", error.Message);
+
+            if (error.InnerException != null)
+            {
+                // Only the first inner exception's message is logged.
+                System.Diagnostics.Trace.TraceError("{0}", error.InnerException.Message);
+            }
+
+            System.Diagnostics.Trace.TraceError("CallStack: {0}", error.StackTrace);
+            // Returning false tells WCF the error is not handled, so it may still abort the
+            // session and instance context.
+            return false;
+        }
+    }
+}

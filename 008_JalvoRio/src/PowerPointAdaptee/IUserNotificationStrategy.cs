@@ -1,0 +1,10 @@
+namespace JalvoRio.PowerPointAdaptee
+{
+    /// <summary>
+    /// Chooses how a user message is shown to the user.
+    /// </summary>
+    public interface IUserNotificationStrategy
+    {
+        void compose(UserMessage message);
+    }
+}
