@@ -51,12 +51,13 @@ namespace JalvoRio.Performance
                 return;
             }
 
-            // Time is on a 12-hour clock with no AM/PM and no date, so markers from the morning
-            // and the afternoon can share a stamp.
-            var dateNowString = DateTime.Now.ToString("hh.mm.ss.ffffff", culture);
+            // The trace and the screenshot name show the time on a 12-hour clock with no AM/PM
+            // and no date; the log keeps the ticks that the merge sorts by.
+            var now = DateTime.Now;
+            var dateNowString = now.ToString("hh.mm.ss.ffffff", culture);
             var log = Path.GetTempPath() + partialName + fileName;
             Trace.TraceInformation(dateNowString + ":" + fileName + ":" + markerText);
-            File.AppendAllText(log + ".txt", dateNowString + ":" + markerText + "\r\n");
+            File.AppendAllText(log + ".txt", now.Ticks.ToString(culture) + ":" + markerText + "\r\n");
             // Each marker saves a full screenshot of the primary screen, named after the log, the
             // marker text with spaces turned into dashes, and the time.
             printScreen(log + "." + markerText.Replace(' ', '-') + "." + dateNowString + ".jpg");
@@ -94,7 +95,7 @@ namespace JalvoRio.Performance
 
                 watch.Stop();//stop
                 string elapsedTimeIn = String.Format("{0}(ms)", watch.Elapsed.TotalMilliseconds);//get stopwatch data
-                File.AppendAllText(log + ".txt", elapsedTimeIn + ":" + markerText + "\r\n");
+                File.AppendAllText(log + ".txt", DateTime.Now.Ticks.ToString(culture) + ":" + markerText + " " + elapsedTimeIn + "\r\n");
             }
             catch (Exception e)
             {
@@ -129,9 +130,7 @@ namespace JalvoRio.Performance
                     {
                         Console.WriteLine(line);
                         String[] data = line.Split(':');
-                        // The first colon-separated field has to parse as a whole number or the
-                        // merge throws; stop lines start with text like "12.5(ms)", which will not
-                        // parse.
+                        // The first colon-separated field is the marker's ticks.
                         long key = Convert.ToInt64(data[0], culture);
 
                         //Deal with clock instabilities.  Ensure that the key is unique, so sorting is reliable.
@@ -163,7 +162,7 @@ namespace JalvoRio.Performance
                 // gap of 25000 ticks shows as 2 ms, because integer division drops the remainder.
                 long totalTicks = (tick - first) / 10000;//ticks in ms
                 long deltaTicks = (tick - last) / 10000;//ticks in ms
-                String data = String.Format("{0} | Total: ({1},7) |   Delta: ({2},7) | {3}", tick, totalTicks, deltaTicks, perfMarkerData[tick]);
+                String data = String.Format("{0} | Total: ({1,7}) |   Delta: ({2,7}) | {3}", tick, totalTicks, deltaTicks, perfMarkerData[tick]);
                 File.AppendAllText(filename, data + "\r\n");
                 Trace.TraceInformation(data);
                 last = tick;
@@ -174,6 +173,7 @@ namespace JalvoRio.Performance
         public static void ParseMarkerData()
         {
             var perfMarkerData = MergePerfMarkers(GetPerfMarkerFiles(Path.GetTempPath(), partialName + "*.txt"));
+            OutputMarkerData(perfMarkerData, "all");
         }
 
         private static void printScreen(string filename)

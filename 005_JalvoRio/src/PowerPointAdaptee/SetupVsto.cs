@@ -125,9 +125,9 @@ namespace JalvoRio.PowerPointAdaptee
             @"<RSAKeyValue><Modulus>tN4zNF2jGu62k3TJyRVm+gDHXRMAOpNnj36ykNBEjDgKmHShncTtJBaLA4XuC3dpWSmgR6oF/kCLyKWhPGv1sBItS+Y+tNaFh2WynOeEDyxnH3fSwg0m1MAD9io06dMDRxftdWgHWZGlRQ8wzdeXjFqKTGfzYRLYCc0ogTJQncl/e1tQGfl/xWBG6K+M4vNO9GZSZRyVZhw//20P17MEx3qw9UHTL1IOiNcOyx0ulSOC3LIyhZ8WfvIMLpd2ASwIrbeim9jAEwpa7fmx5AITgccawHmwOtNirtMPRX/qA00KycAOh01hZvn7STKBGWVVbl+HJD2S5JWefrTaBZ2wXw==</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
         
         // Resiliency keys checked on repair to re-enable the addin. Useful if item is disabled by Office addin resiliency
-        private static string[] officeDisabledItems = { "\\Software\\Microsoft\\Office\\12.0\\PowerPoint\\Resiliency\\DisabledItems",
-                                            "\\Software\\Microsoft\\Office\\14.0\\PowerPoint\\Resiliency\\DisabledItems",
-                                            "\\Software\\Microsoft\\Office\\15.0\\PowerPoint\\Resiliency\\DisabledItems" 
+        private static string[] officeDisabledItems = { "Software\\Microsoft\\Office\\12.0\\PowerPoint\\Resiliency\\DisabledItems",
+                                            "Software\\Microsoft\\Office\\14.0\\PowerPoint\\Resiliency\\DisabledItems",
+                                            "Software\\Microsoft\\Office\\15.0\\PowerPoint\\Resiliency\\DisabledItems" 
         };
 
         private IInstallContext context;
@@ -198,11 +198,10 @@ namespace JalvoRio.PowerPointAdaptee
 
         private void trustAddin()
         {
-            Trace.TraceInformation("Add the addin to trusted VSTO " + trustReg + System.Guid.NewGuid().ToString("D"));
-            // A fresh GUID is generated here, so the key differs from the one in the log message
-            // above, and each run adds another inclusion entry instead of replacing an earlier
-            // one.
-            RegistryKey key = Registry.CurrentUser.CreateSubKey(trustReg + System.Guid.NewGuid().ToString("D"));
+            string inclusion = trustReg + System.Guid.NewGuid().ToString("D");
+            Trace.TraceInformation("Add the addin to trusted VSTO " + inclusion);
+            // Each run adds another inclusion entry instead of replacing an earlier one.
+            RegistryKey key = Registry.CurrentUser.CreateSubKey(inclusion);
             key.SetValue("Url", formatInclusion());
             key.SetValue("PublicKey", publicKey);
         }
@@ -215,18 +214,15 @@ namespace JalvoRio.PowerPointAdaptee
             Trace.TraceInformation("Remove disabled Addins");
             foreach (var item in officeDisabledItems)
             {
-                RegistryKey peItems = view.OpenSubKey(item);
+                RegistryKey peItems = view.OpenSubKey(item, true);
                 if (peItems == null)
                 {
                     continue;
                 }
 
-                foreach (String value in peItems.GetSubKeyNames())
+                foreach (String value in peItems.GetValueNames())
                 {
-                    // Deletes a value, named after each subkey, from the root of the view, not
-                    // from the DisabledItems key; only names that exist there are touched, and a
-                    // missing name throws, which the caller's catch traces.
-                    view.DeleteValue(value);
+                    peItems.DeleteValue(value);
                 }
             }
         }
@@ -369,8 +365,7 @@ namespace JalvoRio.PowerPointAdaptee
                 Trace.TraceInformation("InstallationMode: peruser-" + context.Parameters["msiinstallperuser"] + " alluser-" + context.Parameters["allusers"]);
                 
                 // Machine-wide unless the per-user flag is exactly 1; ALLUSERS=1 forces
-                // machine-wide even then. This test is broader than the one in RegisterPlugin,
-                // which ignores allusers.
+                // machine-wide even then.
                 if (context.Parameters["msiinstallperuser"] != "1" || context.Parameters["allusers"] == "1")
                 {
                     Trace.TraceInformation("All Users");
@@ -411,7 +406,7 @@ namespace JalvoRio.PowerPointAdaptee
             { 
                 Trace.TraceInformation("InstallationMode: " + context.Parameters["msiinstallperuser"]);
 
-                if (context.Parameters["msiinstallperuser"] != "1")
+                if (context.Parameters["msiinstallperuser"] != "1" || context.Parameters["allusers"] == "1")
                 {
                     Trace.TraceInformation("All Users");
                     RegistryKey view32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);

@@ -1,0 +1,42 @@
+using System;
+using System.Linq;
+using JalvoRio.ErrorHandling;
+using Xunit;
+
+namespace JalvoRio.Tests
+{
+    public class ErrorHandlingTests
+    {
+        [Fact]
+        public void ErrorsAreTracedAndRecordedOnce()
+        {
+            var handler = ErrorHandler.Instance;
+            using (var trace = new TraceCapture())
+            {
+                handler.LogError("test_logged", "first");
+                handler.LogError("test_logged", "again");
+                handler.LogError(new InvalidOperationException("bad state"));
+
+                Assert.Contains("test_logged: first", trace.Text);
+                Assert.Contains("win_-2146233079: bad state", trace.Text);
+                Assert.Equal(1, handler.DetectedErrors.Count(e => e == "test_logged"));
+                Assert.Contains("win_-2146233079", handler.DetectedErrors);
+                Assert.DoesNotContain("Sending error to rollbar", trace.Text);
+            }
+        }
+
+        [Fact]
+        public void ReportsThatCannotBeSentAreTraced()
+        {
+            using (var trace = new TraceCapture())
+            {
+                ErrorHandler.Electron.HandleError("test_handled", "no network");
+                ErrorHandler.Electron.HandleException(null);
+
+                Assert.Contains("test_handled", ErrorHandler.Electron.DetectedErrors);
+                Assert.DoesNotContain("test_handled", ErrorHandler.Instance.DetectedErrors);
+                Assert.Contains("Could not send rollbar", trace.Text);
+            }
+        }
+    }
+}
