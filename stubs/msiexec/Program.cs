@@ -16,7 +16,8 @@ namespace Msiexec
         {
             var context = new InstallContext();
             context.Parameters["assemblypath"] = typeof(CustomActions).Assembly.Location;
-            string installDir = Path.GetDirectoryName(context.Parameters["assemblypath"]);
+            // [INSTALLDIR] ends with a separator.
+            string installDir = Path.GetDirectoryName(context.Parameters["assemblypath"]) + Path.DirectorySeparatorChar;
             bool install = true;
             foreach (string arg in args)
             {

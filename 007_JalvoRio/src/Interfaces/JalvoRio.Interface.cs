@@ -483,7 +483,6 @@ namespace stdole
     /// Only the Handle property is declared. It is read through IDispatch using DispId 0.
     /// </summary>
     [ComImport]
-    [TypeIdentifier]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [DefaultMember("Handle")]
     [Guid("7BF80981-BF32-101A-8BBB-00AA00300CAB")]

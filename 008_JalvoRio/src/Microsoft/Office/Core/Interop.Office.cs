@@ -8,14 +8,13 @@ using System.Security.Permissions;
 namespace Microsoft.Office.Core
 {
     /// <summary>
-    /// Embedded interop type. The Guid and TypeIdentifier must match the Office type library for
-    /// COM casts to work. Only the members declared here can be called, and their DispIds must
+    /// Interop type, shared by every assembly. The Guid must match the Office type library for COM
+    /// casts to work. Only the members declared here can be called, and their DispIds must
     /// match the library.
     /// </summary>
     [Guid("000C0312-0000-0000-C000-000000000046")]
     [ComImport]
     [DefaultMember("RGB")]
-    [TypeIdentifier]
     public interface ColorFormat : _IMsoDispObj
     {
         /// <summary>
@@ -36,7 +35,6 @@ namespace Microsoft.Office.Core
 
     [Guid("000C0314-0000-0000-C000-000000000046")]
     [ComImport]
-    [TypeIdentifier]
     public interface FillFormat : _IMsoDispObj
     {
         /// <summary>
@@ -71,7 +69,6 @@ namespace Microsoft.Office.Core
 
     [Guid("000C039A-0000-0000-C000-000000000046")]
     [ComImport]
-    [TypeIdentifier]
     public interface Font2 : _IMsoDispObj
     {
         [DispId(15)]
@@ -88,7 +85,6 @@ namespace Microsoft.Office.Core
     /// These values must equal the integers in the Office type library. Changing one misreads
     /// shapes returned by Office.
     /// </summary>
-    [TypeIdentifier("2df8d04c-5bfa-101b-bde5-00aa0044de52", "Microsoft.Office.Core.MsoShapeType")]
     public enum MsoShapeType
     {
         msoShapeTypeMixed = -2,
@@ -120,7 +116,6 @@ namespace Microsoft.Office.Core
         msoWebVideo = 26
     }
 
-    [TypeIdentifier("2df8d04c-5bfa-101b-bde5-00aa0044de52", "Microsoft.Office.Core.MsoTextOrientation")]
     public enum MsoTextOrientation
     {
         msoTextOrientationMixed = -2,
@@ -132,7 +127,6 @@ namespace Microsoft.Office.Core
         msoTextOrientationHorizontalRotatedFarEast = 6
     }
 
-    [TypeIdentifier("2df8d04c-5bfa-101b-bde5-00aa0044de52", "Microsoft.Office.Core.MsoTriState")]
     public enum MsoTriState
     {
         /// <summary>
@@ -145,7 +139,6 @@ namespace Microsoft.Office.Core
         msoTriStateMixed = -2
     }
 
-        [TypeIdentifier("2df8d04c-5bfa-101b-bde5-00aa0044de52", "Microsoft.Office.Core.MsoZOrderCmd")]
     public enum MsoZOrderCmd
     {
         /// <summary>
@@ -161,7 +154,6 @@ namespace Microsoft.Office.Core
     }
 
     [DefaultMember("Text")]
-    [TypeIdentifier]
     [Guid("000C0397-0000-0000-C000-000000000046")]
     [ComImport]
     public interface TextRange2 : _IMsoDispObj, IEnumerable
@@ -189,6 +181,85 @@ namespace Microsoft.Office.Core
             [DispId(11)]
             [return: MarshalAs(UnmanagedType.Interface)]
             [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
+    }
+    /// <summary>
+    /// Base of the Office collections; Count is the number of items, which are 1-based.
+    /// </summary>
+    [Guid("91493450-5A91-11CF-8700-00AA0060263B")]
+    [ComImport]
+    public interface Collection : IEnumerable
+    {
+        [DispId(11)]
+        int Count
+        {
+            [DispId(11)]
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
+    }
+
+    [Guid("000C0300-0000-0000-C000-000000000046")]
+    [ComImport]
+    public interface _IMsoDispObj
+    {
+    }
+
+    [Guid("000C0395-0000-0000-C000-000000000046")]
+    [ComImport]
+    public interface IRibbonControl
+    {
+        [DispId(1)]
+        string Id
+        {
+            [DispId(1)]
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [return: MarshalAs(UnmanagedType.BStr)]
+            get;
+        }
+    }
+
+    [Guid("000C03A7-0000-0000-C000-000000000046")]
+    [ComImport]
+    public interface IRibbonUI
+    {
+        [DispId(1)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        void Invalidate();
+
+        [DispId(2)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        void InvalidateControl([In, MarshalAs(UnmanagedType.BStr)] string ControlID);
+
+        [DispId(4)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        void ActivateTab([In, MarshalAs(UnmanagedType.BStr)] string ControlID);
+    }
+
+    /// <summary>
+    /// The host asks the add-in for its custom UI markup through this interface.
+    /// </summary>
+    [Guid("000C0396-0000-0000-C000-000000000046")]
+    [ComImport]
+    public interface IRibbonExtensibility
+    {
+        [DispId(1)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        string GetCustomUI([In, MarshalAs(UnmanagedType.BStr)] string RibbonID);
+    }
+
+    [Guid("000C0398-0000-0000-C000-000000000046")]
+    [ComImport]
+    public interface TextFrame2 : _IMsoDispObj
+    {
+        [DispId(2003)]
+        TextRange2 TextRange
+        {
+            [DispId(2003)]
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [return: MarshalAs(UnmanagedType.Interface)]
             get;
         }
     }
