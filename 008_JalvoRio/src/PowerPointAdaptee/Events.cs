@@ -3,7 +3,6 @@ using Pipe;
 
 namespace JalvoRio.PowerPointAdaptee
 {
-	public delegate void FeaturesEnabledChangedEvent();
 	/// <summary>
 	/// The same name is declared inside ProcessManager, and code there uses that nested type.
 	/// </summary>

@@ -10,8 +10,8 @@ namespace JalvoRio.PowerPointAdaptee
 {
     public static class FileValidator
     {
-        private static string knownGoodAsarHash = "";
-        private static string knownGoodUpdateHash = "";
+        private static string knownGoodAsarHash = "30876cec69196ae2ee49199168acee667c21e2db57facee63497f4cac11d07a4";
+        private static string knownGoodUpdateHash = "9f8199131cd69eb13c4c2654540617c28e477030e5dcc02c6b2d34224eb0275a";
 
         private static string calculateHashForFile(string filePath)
         {

@@ -1,6 +1,6 @@
 using System;
 using System.Drawing;
-using JalvoRio.SharedUtilities.UrlUtilities;
+using static JalvoRio.SharedUtilities.UrlUtilities;
 
 namespace JalvoRio.PowerPointAdaptee
 {

@@ -20,6 +20,9 @@ namespace JalvoRio.PowerPointAdaptee
 		/// The data object is stored as its JSON text, so a string passed as an object arrives
 		/// quoted.
 		/// </summary>
+		public IpcMessage(string action, object data)
+			: this(action, data, "") { }
+
 		public IpcMessage(string action, object data, string requester)
 		{
 			this.action = action;

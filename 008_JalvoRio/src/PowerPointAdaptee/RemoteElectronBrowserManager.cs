@@ -733,7 +733,7 @@ namespace JalvoRio.PowerPointAdaptee {
         public void OpenContactSupportHelp(string errorCode) {
             // Logs are flushed first so the troubleshooting page sees current log files.
             this.FlushLogs();
-            LogUtilities.OpenTroubleshootHelpInBrowser(SpecialUrls.Instance.Url(AppRoute.Help), errorCode, "JalvoRio.PowerPointAdaptee");
+            LogUtilities.OpenTroubleshootHelpInBrowser(SpecialUrls.Instance.Url(AppRoute.Help), errorCode);
         }
 
         public void CloseWebApp() {

@@ -30,7 +30,11 @@ namespace JalvoRio.SharedUtilities
             BackgroundWorker,
             UserProfile,
             UpdateBririRiaWin,
-            ClearAllActivitiesResponses
+            ClearAllActivitiesResponses,
+            Website,
+            LoginInformation,
+            PresentationRoot,
+            ErrorHelp
         }
     }
 }

@@ -203,6 +203,14 @@ namespace Microsoft.Office.Interop.PowerPoint
         ppViewMasterThumbnails = 12
     }
 
+    public enum PpSlideLayout
+    {
+        ppLayoutTitle = 1,
+        ppLayoutText = 2,
+        ppLayoutTitleOnly = 11,
+        ppLayoutBlank = 12
+    }
+
     public enum PpSelectionType
     {
         ppSelectionNone = 0,
@@ -215,6 +223,15 @@ namespace Microsoft.Office.Interop.PowerPoint
     [ComImport]
     public interface _Application
     {
+        [DispId(2018)]
+        string Version
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(2018)]
+            [return: MarshalAs(UnmanagedType.BStr)]
+            get;
+        }
+
         [DispId(2005)]
         Presentation ActivePresentation
         {
@@ -369,6 +386,14 @@ namespace Microsoft.Office.Interop.PowerPoint
     [ComImport]
     public interface Slides : Microsoft.Office.Core.Collection
     {
+        /// <summary>
+        /// Adds a slide with that layout at Index, moving the slides from there on.
+        /// </summary>
+        [DispId(2011)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        Slide Add([In] int Index, [In] PpSlideLayout Layout);
+
         [DispId(0)]
         Slide this[[In] object Index]
         {
@@ -417,6 +442,13 @@ namespace Microsoft.Office.Interop.PowerPoint
     [ComImport]
     public interface Slide
     {
+        /// <summary>
+        /// Saves the slide as a picture; a zero width or height is the slide's size at 96 DPI.
+        /// </summary>
+        [DispId(2030)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        void Export([In, MarshalAs(UnmanagedType.BStr)] string FileName, [In, MarshalAs(UnmanagedType.BStr)] string FilterName, [In] int ScaleWidth = 0, [In] int ScaleHeight = 0);
+
         [DispId(2003)]
         Shapes Shapes
         {
@@ -473,6 +505,14 @@ namespace Microsoft.Office.Interop.PowerPoint
     [ComImport]
     public interface Shapes : Microsoft.Office.Core.Collection
     {
+        /// <summary>
+        /// Adds the picture from the file; position and size are in points.
+        /// </summary>
+        [DispId(2015)]
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        Shape AddPicture([In, MarshalAs(UnmanagedType.BStr)] string FileName, [In] MsoTriState LinkToFile, [In] MsoTriState SaveWithDocument, [In] float Left, [In] float Top, [In] float Width, [In] float Height);
+
         [DispId(0)]
         Shape this[[In] object Index]
         {
