@@ -2,16 +2,66 @@
 // interface of the same name with the members that the add-in calls.
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
 
 namespace PowerPointHost
 {
+    /// <summary>
+    /// PowerPoint raises its events on its main thread: a call from another thread waits there
+    /// until the main thread has raised them.
+    /// </summary>
     public class HostApplication : Application
     {
+        private readonly int mainThread = Thread.CurrentThread.ManagedThreadId;
+        private readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+
         public readonly List<HostPresentation> Open = new List<HostPresentation>();
+
+        public string Version => "16.0";
+
+        /// <summary>Queues work for the main thread.</summary>
+        public void Post(Action action) => queue.Add(action);
+
+        /// <summary>Runs the queued work; the main thread calls it.</summary>
+        public void RunPending()
+        {
+            Action action;
+            while (queue.TryTake(out action))
+            {
+                action();
+            }
+        }
+
+        private void raise(Action action)
+        {
+            if (Thread.CurrentThread.ManagedThreadId == mainThread)
+            {
+                action();
+                return;
+            }
+            Exception error = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                queue.Add(() =>
+                {
+                    try { action(); }
+                    catch (Exception e) { error = e; }
+                    finally { done.Set(); }
+                });
+                done.Wait();
+            }
+            if (error != null)
+            {
+                throw error;
+            }
+        }
 
         public HostPresentation Active { get; set; }
 
@@ -37,46 +87,55 @@ namespace PowerPointHost
         {
             Open.Add(pres);
             Active = pres;
-            if (isNew)
+            raise(() =>
             {
-                NewPresentation?.Invoke(pres);
-                AfterNewPresentation?.Invoke(pres);
-            }
-            else
-            {
-                PresentationOpen?.Invoke(pres);
-                AfterPresentationOpen?.Invoke(pres);
-            }
+                if (isNew)
+                {
+                    NewPresentation?.Invoke(pres);
+                    AfterNewPresentation?.Invoke(pres);
+                }
+                else
+                {
+                    PresentationOpen?.Invoke(pres);
+                    AfterPresentationOpen?.Invoke(pres);
+                }
+            });
         }
 
         public void Select(HostSlide slide)
         {
             slide.Presentation.Selected = slide;
-            SlideSelectionChanged?.Invoke(new HostSlideRange(new[] { slide }));
-            WindowSelectionChange?.Invoke(new HostSelection(slide));
+            raise(() =>
+            {
+                SlideSelectionChanged?.Invoke(new HostSlideRange(new[] { slide }));
+                WindowSelectionChange?.Invoke(new HostSelection(slide));
+            });
         }
 
-        public void SlideAdded(HostSlide slide) => PresentationNewSlide?.Invoke(slide);
+        public void SlideAdded(HostSlide slide) => raise(() => PresentationNewSlide?.Invoke(slide));
 
-        public void Saved(HostPresentation pres) => PresentationSave?.Invoke(pres);
+        public void Saved(HostPresentation pres) => raise(() => PresentationSave?.Invoke(pres));
 
         public void Closed(HostPresentation pres)
         {
-            PresentationClose?.Invoke(pres);
+            raise(() => PresentationClose?.Invoke(pres));
             Open.Remove(pres);
             Active = Open.LastOrDefault();
-            PresentationCloseFinal?.Invoke(pres);
+            raise(() => PresentationCloseFinal?.Invoke(pres));
         }
 
         public void ShowBegun(HostShowWindow wn)
         {
-            SlideShowBegin?.Invoke(wn);
-            SlideShowNextSlide?.Invoke(wn);
+            raise(() =>
+            {
+                SlideShowBegin?.Invoke(wn);
+                SlideShowNextSlide?.Invoke(wn);
+            });
         }
 
-        public void ShowMoved(HostShowWindow wn) => SlideShowNextSlide?.Invoke(wn);
+        public void ShowMoved(HostShowWindow wn) => raise(() => SlideShowNextSlide?.Invoke(wn));
 
-        public void ShowEnded(HostPresentation pres) => SlideShowEnd?.Invoke(pres);
+        public void ShowEnded(HostPresentation pres) => raise(() => SlideShowEnd?.Invoke(pres));
     }
 
     /// <summary>A 1-based collection over a snapshot of items.</summary>
@@ -93,11 +152,11 @@ namespace PowerPointHost
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
-    public class HostProtectedViews : HostCollection<HostPresentation>, ProtectedViewWindows
+    public class HostProtectedViews : HostCollection<ProtectedViewWindow>, ProtectedViewWindows
     {
-        public HostProtectedViews(IEnumerable<HostPresentation> presentations) : base(presentations) { }
+        public HostProtectedViews(IEnumerable<HostPresentation> presentations) : base(presentations.Select(p => new HostProtectedView(p))) { }
 
-        public ProtectedViewWindow this[int Index] => new HostProtectedView(Get(Index));
+        public ProtectedViewWindow this[int Index] => Get(Index);
     }
 
     public class HostPlaceholders : HostCollection<HostShape>, Placeholders
@@ -171,9 +230,28 @@ namespace PowerPointHost
 
     public class HostSlides : HostCollection<HostSlide>, Slides
     {
-        public HostSlides(HostPresentation pres) : base(pres.SlideList) { }
+        public HostSlides(HostPresentation pres) : base(pres.SlideList) { this.pres = pres; }
+
+        private readonly HostPresentation pres;
 
         public Slide this[object Index] => Get(Convert.ToInt32(Index));
+
+        /// <summary>A title-only slide has its title placeholder; a blank one has no shapes.</summary>
+        public Slide Add(int Index, PpSlideLayout Layout)
+        {
+            var slide = new HostSlide(pres, pres.NextSlideId++);
+            if (Layout != PpSlideLayout.ppLayoutBlank)
+            {
+                slide.ShapeList.List.Add(new HostShape(slide.ShapeList)
+                {
+                    Name = "Title 1", Kind = MsoShapeType.msoPlaceholder, Placeholder = PpPlaceholderType.ppPlaceholderTitle, Text = "",
+                    Left = 36, Top = 18, Width = pres.SlideWidth - 72, Height = 72
+                });
+            }
+            pres.SlideList.Insert(Index - 1, slide);
+            pres.App.SlideAdded(slide);
+            return slide;
+        }
     }
 
     public class HostSlideRange : HostCollection<HostSlide>, SlideRange
@@ -263,6 +341,29 @@ namespace PowerPointHost
         public int SlideNumber => SlideIndex;
 
         public SlideRange NotesPage => new HostNotesPage(this);
+
+        /// <summary>Draws the slide's pictures on white, at 96 DPI unless a size is given.</summary>
+        public void Export(string FileName, string FilterName, int ScaleWidth = 0, int ScaleHeight = 0)
+        {
+            int width = ScaleWidth > 0 ? ScaleWidth : (int)Math.Round(Presentation.SlideWidth * 96 / 72);
+            int height = ScaleHeight > 0 ? ScaleHeight : (int)Math.Round(Presentation.SlideHeight * 96 / 72);
+            float scale = width / Presentation.SlideWidth;
+            using (var bitmap = new Bitmap(width, height))
+            {
+                using (var graphics = Graphics.FromImage(bitmap))
+                {
+                    graphics.Clear(Color.White);
+                    foreach (var shape in ShapeList.List.Where(s => s.Image != null))
+                    {
+                        using (var image = Image.FromStream(new MemoryStream(shape.Image)))
+                        {
+                            graphics.DrawImage(image, shape.Left * scale, shape.Top * scale, shape.Width * scale, shape.Height * scale);
+                        }
+                    }
+                }
+                bitmap.Save(FileName, FilterName.Equals("PNG", StringComparison.OrdinalIgnoreCase) ? System.Drawing.Imaging.ImageFormat.Png : System.Drawing.Imaging.ImageFormat.Bmp);
+            }
+        }
     }
 
     public class HostNotesPage : HostSlideRange, SlideRange
@@ -287,6 +388,23 @@ namespace PowerPointHost
         public Shape this[object Index] => Index is string name ? List.First(s => s.Name == name) : List[Convert.ToInt32(Index) - 1];
 
         public Placeholders Placeholders => new HostPlaceholders(List.Where(s => s.Placeholder != null));
+
+        /// <summary>A width or height of zero or less takes the picture's own size.</summary>
+        public Shape AddPicture(string FileName, MsoTriState LinkToFile, MsoTriState SaveWithDocument, float Left, float Top, float Width, float Height)
+        {
+            byte[] bytes = File.ReadAllBytes(FileName);
+            using (var image = Image.FromStream(new MemoryStream(bytes)))
+            {
+                var shape = new HostShape(this)
+                {
+                    Name = "Picture " + (List.Count + 1), Kind = MsoShapeType.msoPicture, Image = bytes, Left = Left, Top = Top,
+                    Width = Width > 0 ? Width : image.Width * 72f / image.HorizontalResolution,
+                    Height = Height > 0 ? Height : image.Height * 72f / image.VerticalResolution
+                };
+                List.Add(shape);
+                return shape;
+            }
+        }
 
         public IEnumerator GetEnumerator() => List.ToList().GetEnumerator();
     }

@@ -1,9 +1,12 @@
 // Stand-in: PowerPoint, as far as the add-in sees it. It loads the add-in as PowerPoint does,
 // from the folder that the add-in's registry key (Manifest) names or from /bririria_path=, and
-// takes typed commands on its standard input (type "help").
+// takes typed commands on its standard input (type "help"). Commands run on its main thread,
+// which also pumps the windows and dialogs that the add-in opens.
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
 using Microsoft.Office.Core;
 using Microsoft.Office.Tools;
 using Microsoft.Win32;
@@ -13,7 +16,7 @@ namespace PowerPointHost
     public static class Program
     {
         private const string AddinKey = @"Software\Microsoft\Office\PowerPoint\Addins\BririRia Presenter";
-        private const string Help = "commands: open [--protected] <file.pptx> | new | slides | select <n> | ribbon | click <id> | show | next | prev | end | save | close | quit";
+        private const string Help = "commands: open [--protected] <file.pptx> | new | slides | select <n> | ribbon | click <id> | show | next | prev | end | save | close | dialog | set <field> <text> | press <button> | quit";
 
         [STAThread]
         public static int Main(string[] args)
@@ -40,23 +43,33 @@ namespace PowerPointHost
                 Console.WriteLine("No add-in found; running without add-ins");
             }
 
-            string line;
-            while ((line = Console.ReadLine()) != null)
+            new Thread(() =>
             {
-                string[] words = line.Trim().Split(new[] { ' ' }, 2);
-                string arg = words.Length > 1 ? words[1].Trim() : "";
-                try
+                string line;
+                while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
                 {
-                    if (words[0] == "quit")
+                    string[] words = line.Trim().Split(new[] { ' ' }, 2);
+                    string arg = words.Length > 1 ? words[1].Trim() : "";
+                    app.Post(() =>
                     {
-                        break;
-                    }
-                    Run(app, ribbon, words[0], arg);
+                        try
+                        {
+                            Run(app, ribbon, words[0], arg);
+                        }
+                        catch (Exception e)
+                        {
+                            Console.WriteLine("error: " + (e.InnerException ?? e).Message);
+                        }
+                    });
                 }
-                catch (Exception e)
-                {
-                    Console.WriteLine("error: " + (e.InnerException ?? e).Message);
-                }
+                app.Post(Application.ExitThread);
+            }) { IsBackground = true }.Start();
+
+            using (var pump = new System.Windows.Forms.Timer { Interval = 20 })
+            {
+                pump.Tick += (sender, e) => app.RunPending();
+                pump.Start();
+                Application.Run();
             }
 
             foreach (var pres in app.Open.ToList())
@@ -65,6 +78,17 @@ namespace PowerPointHost
             }
             addIn?.Stop();
             return 0;
+        }
+
+        private static System.Collections.Generic.IEnumerable<Control> controls(Control parent) =>
+            parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(controls(c)));
+
+        /// <summary>The control of the newest dialog whose name or text is that.</summary>
+        private static Control control(string nameOrText)
+        {
+            Form form = Application.OpenForms.Cast<Form>().LastOrDefault() ?? throw new InvalidOperationException("No dialog is open");
+            return controls(form).FirstOrDefault(c => c.Name == nameOrText || c.Text.Replace("&", "") == nameOrText)
+                ?? throw new InvalidOperationException("No " + nameOrText + " in " + form.Text);
         }
 
         public static string FindInstallFolder(string[] args)
@@ -160,6 +184,23 @@ namespace PowerPointHost
                     break;
                 case "close":
                     pres.Close();
+                    break;
+                case "dialog":
+                    foreach (Form form in Application.OpenForms)
+                    {
+                        Console.WriteLine("dialog \"{0}\"", form.Text);
+                        foreach (Control control in controls(form))
+                        {
+                            Console.WriteLine("   {0} {1}: {2}", control.GetType().Name, control.Name, control.Text);
+                        }
+                    }
+                    break;
+                case "set":
+                    string[] field = arg.Split(new[] { ' ' }, 2);
+                    control(field[0]).Text = field.Length > 1 ? field[1] : "";
+                    break;
+                case "press":
+                    ((Button)control(arg)).PerformClick();
                     break;
                 default:
                     Console.WriteLine(Help);

@@ -34,18 +34,19 @@ namespace Msiexec
 
             bool peruser = context.Parameters["msiinstallperuser"] == "1" && context.Parameters["allusers"] != "1";
             var actions = new CustomActions { Context = context };
-            if (install)
+            var hive = RegistryKey.OpenBaseKey(peruser ? RegistryHive.CurrentUser : RegistryHive.LocalMachine, RegistryView.Registry32);
+            using (var key = hive.CreateSubKey(@"Software\JalvoRio"))
             {
-                var hive = RegistryKey.OpenBaseKey(peruser ? RegistryHive.CurrentUser : RegistryHive.LocalMachine, RegistryView.Registry32);
-                using (var key = hive.CreateSubKey(@"Software\JalvoRio"))
+                if (install)
                 {
                     key.SetValue("InstallDir", installDir);
+                    actions.Install(new Hashtable());
                 }
-                actions.Install(new Hashtable());
-            }
-            else
-            {
-                actions.Uninstall(new Hashtable());
+                else
+                {
+                    actions.Uninstall(new Hashtable());
+                    key.DeleteValue("InstallDir", false);
+                }
             }
             Console.WriteLine((install ? "Installed " : "Uninstalled ") + (peruser ? "per user" : "for all users") + " in " + installDir);
             return 0;

@@ -131,12 +131,12 @@ namespace JalvoRio.PowerPointAddIn {
                 setup.ApplicationBase = path;
 
                 Evidence e = new Evidence();
-                e.AddHostEvidence(new Zone(System.Security.SecurityZone.MyComputer));
+                e.AddHost(new Zone(System.Security.SecurityZone.MyComputer));
 
                 Trace.TraceInformation("Creating AppDomain");
-                // The standard sandbox for the MyComputer zone sets the permission grant for code
-                // loaded into the new domain.
-                domain = AppDomain.CreateDomain(appDomainName, null, setup, SecurityManager.GetStandardSandbox(e));
+                // Code from the MyComputer zone gets full trust, as the zone's standard sandbox
+                // grants.
+                domain = AppDomain.CreateDomain(appDomainName, e, setup);
 
                 Trace.TraceInformation("Starting AppDomain {0}\nBase: {1}\n {2}\n", domain.FriendlyName, domain.BaseDirectory, domain.ToString());
                 // The shim is created inside the new domain and unwrapped here, so calls through

@@ -288,8 +288,7 @@ namespace JalvoRio.PowerPointAddIn
 
             try
             {
-                // With a handler supplied, validation problems are logged by the handler rather
-                // than thrown, so the method can still return true.
+                // The handler logs each problem and throws on errors, which end up below.
                 doc.Validate(ValidationEventHandler);
             }
             catch (XmlException e)
@@ -345,6 +344,8 @@ namespace JalvoRio.PowerPointAddIn
                 status = "Error";
 
             ErrorHandler.Instance.LogError("win_ribbon_invalid", status + " " + args.Message);
+            if (args.Severity == XmlSeverityType.Error)
+                throw args.Exception;
         }
 
         /// <summary>

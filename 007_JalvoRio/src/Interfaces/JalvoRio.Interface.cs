@@ -480,7 +480,7 @@ namespace stdole
     using System.Runtime.InteropServices;
 
     /// <summary>
-    /// Only the Handle property is declared. It is read through IDispatch using DispId 0.
+    /// Handle (DispId 0), hPal and Type are declared; each is read through IDispatch.
     /// </summary>
     [ComImport]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
@@ -492,6 +492,20 @@ namespace stdole
         [DispId(0)]
         int Handle {
             [DispId(0)]
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
+
+        [DispId(2)]
+        int hPal {
+            [DispId(2)]
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
+
+        [DispId(5)]
+        short Type {
+            [DispId(5)]
             [MethodImpl(MethodImplOptions.InternalCall)]
             get;
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using JalvoRio.ErrorHandling;
 using JalvoRio.Interfaces;
@@ -52,6 +53,8 @@ namespace JalvoRio.PowerPointAdaptee
         {
             Trace.TraceInformation("Adaptee starting");
             application = app;
+            // The answers to the browser are formatted in the resources' culture.
+            Properties.Resources.Culture = CultureInfo.InvariantCulture;
             Presentation = new PresentationProxy(app);
             AppConfigManager = new AppConfigManager();
             AppConfigManager.FeaturesEnabledChanged += updateRibbon;

@@ -258,5 +258,28 @@ namespace JalvoRio.PowerPointAddIn.Properties
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
+
+        /// <summary>
+        ///   Looks up a localized string: the customUI schema that the ribbon markup is checked against.
+        /// </summary>
+        internal static string customui12
+        {
+            get
+            {
+                return ResourceManager.GetString("customui12", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        internal static System.Drawing.Bitmap settings
+        {
+            get
+            {
+                object obj = ResourceManager.GetObject("settings", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
     }
 }
