@@ -39,7 +39,7 @@ namespace Pipe
         public event FaultEvent Fault;
 
         /// <summary>Connects again when the server goes away, until Close.</summary>
-        public bool Reconnect { get; set; }
+        public bool Reconnect { get; set; } = true;
 
         public bool Connected => stream != null && stream.IsConnected;
 

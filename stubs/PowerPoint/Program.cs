@@ -43,6 +43,10 @@ namespace PowerPointHost
                 Console.WriteLine("No add-in found; running without add-ins");
             }
 
+            // Commands go through the window messages, which dialogs keep pumping; calls from other
+            // threads go through the application's queue.
+            var commands = new Control();
+            commands.CreateControl();
             new Thread(() =>
             {
                 string line;
@@ -50,7 +54,7 @@ namespace PowerPointHost
                 {
                     string[] words = line.Trim().Split(new[] { ' ' }, 2);
                     string arg = words.Length > 1 ? words[1].Trim() : "";
-                    app.Post(() =>
+                    commands.BeginInvoke((MethodInvoker)(() =>
                     {
                         try
                         {
@@ -60,9 +64,9 @@ namespace PowerPointHost
                         {
                             Console.WriteLine("error: " + (e.InnerException ?? e).Message);
                         }
-                    });
+                    }));
                 }
-                app.Post(Application.ExitThread);
+                commands.BeginInvoke((MethodInvoker)Application.ExitThread);
             }) { IsBackground = true }.Start();
 
             using (var pump = new System.Windows.Forms.Timer { Interval = 20 })

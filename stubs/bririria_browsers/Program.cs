@@ -1,4 +1,4 @@
-// Stand-in: the Electron browser process (bririria_browsers.exe). It serves the pipe that
+// Stand-in: the Electron browser process (bririria_browsers.exe runs it). It serves the pipe that
 // --bririria-pipe names, sends the password, answers pings, writes each message it receives to
 // its output and to --bririria-logfile, and sends the actions that its user appends to the actions
 // file (bririria_browsers.actions in the temp folder), one a line: an action name, then optional
