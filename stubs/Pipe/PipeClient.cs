@@ -68,14 +68,21 @@ namespace Pipe
             }
         }
 
+        /// <summary>
+        /// Connects and reads until the server goes away, then connects again while Reconnect
+        /// holds. A server that does not come back in time while reconnecting is waited for
+        /// again; any other failure is a fault.
+        /// </summary>
         private void run()
         {
+            bool reconnecting = false;
             do
             {
                 try
                 {
                     stream = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut);
                     stream.Connect(ConnectTimeout);
+                    reconnecting = true;
                     writer = new StreamWriter(stream, new UTF8Encoding(false)) { AutoFlush = true };
                     SendMessage("ping");
                     var reader = new StreamReader(stream, Encoding.UTF8);
@@ -94,7 +101,7 @@ namespace Pipe
                 }
                 catch (Exception e)
                 {
-                    if (!closing)
+                    if (!closing && !(reconnecting && e is TimeoutException))
                     {
                         Fault?.Invoke(this, new MessageEventArgs { Message = e.Message });
                     }

@@ -149,8 +149,11 @@ namespace PowerPointHost
                         }
                         foreach (var shape in slide.ShapeList.List.Where(s => s.Image != null))
                         {
-                            Console.WriteLine("   picture {0} at ({1}, {2}) size {3} x {4}{5}", shape.Name, shape.Left, shape.Top, shape.Width, shape.Height,
-                                string.Concat(shape.TagList.List.Select(t => " " + t.Key + "=" + t.Value)));
+                            using (var image = System.Drawing.Image.FromStream(new MemoryStream(shape.Image)))
+                            {
+                                Console.WriteLine("   picture {0} at ({1}, {2}) size {3} x {4}, {5} x {6} pixels{7}", shape.Name, shape.Left, shape.Top, shape.Width, shape.Height,
+                                    image.Width, image.Height, string.Concat(shape.TagList.List.Select(t => " " + t.Key + "=" + t.Value)));
+                            }
                         }
                     }
                     break;
