@@ -43,8 +43,10 @@ namespace JalvoRio.ErrorHandling
             Enabled = true;
             DetectedErrors = new List<string>();
 
+            // The configuration comes first: Rollbar sends only for loggers made after it starts.
+            var config = new RollbarConfig(key);
             this.rollbar = RollbarFactory.CreateNew();
-            this.rollbar.Configure(new RollbarConfig(key));
+            this.rollbar.Configure(config);
 
             this.rollbar.InternalEvent += OnRollbarInternalEvent;
 

@@ -1,5 +1,6 @@
 // Stand-in: Rollbar's RollbarConfig, which the served Rollbar 5.2.2 no longer has; the
-// package's RollbarLoggerConfig does the work.
+// package's RollbarLoggerConfig does the work. Rollbar 5 sends only once its infrastructure is
+// started, which the first configuration does.
 namespace Rollbar
 {
     public class RollbarConfig : RollbarLoggerConfig
@@ -7,6 +8,10 @@ namespace Rollbar
         public RollbarConfig(string accessToken)
             : base(accessToken, "production")
         {
+            if (!RollbarInfrastructure.Instance.IsInitialized)
+            {
+                RollbarInfrastructure.Instance.Init(new RollbarInfrastructureConfig(accessToken, "production"));
+            }
         }
     }
 }

@@ -108,10 +108,13 @@ namespace BririRiaBrowsers
 
         private static void log(string text)
         {
-            Console.WriteLine("[browser] " + text);
-            if (!string.IsNullOrEmpty(logFile))
+            lock (writeLock)
             {
-                File.AppendAllText(logFile, text + Environment.NewLine);
+                Console.WriteLine("[browser] " + text);
+                if (!string.IsNullOrEmpty(logFile))
+                {
+                    File.AppendAllText(logFile, text + Environment.NewLine);
+                }
             }
         }
     }

@@ -30,14 +30,7 @@ namespace JalvoRio.Tests
         [Fact]
         public void ModifiedBrowserFilesStopTheStartWithNoRestart()
         {
-            string copy = Path.Combine(Path.GetTempPath(), "jalvorio-modified-install") + "/";
-            if (Directory.Exists(copy)) Directory.Delete(copy, true);
-            foreach (string file in Directory.GetFiles(HostSession.Install, "*", SearchOption.AllDirectories))
-            {
-                string target = copy + file.Substring(HostSession.Install.Length);
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
+            string copy = HostSession.CopyInstall("jalvorio-modified-install");
             File.AppendAllText(copy + "bririria_browsers-win32-x64/Resources/app.asar", "modified");
 
             using (var host = new HostSession(copy))

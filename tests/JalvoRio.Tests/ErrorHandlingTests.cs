@@ -26,6 +26,27 @@ namespace JalvoRio.Tests
         }
 
         [Fact]
+        public void ADisabledReporterTracesButSendsNothing()
+        {
+            var handler = ErrorHandler.Instance;
+            handler.Enabled = false;
+            try
+            {
+                using (var trace = new TraceCapture())
+                {
+                    handler.HandleError("test_disabled", "kept here");
+                    Assert.Contains("test_disabled: Message: kept here", trace.Text);
+                    Assert.Contains("Sending error to rollbar", trace.Text);
+                    Assert.DoesNotContain("Could not send rollbar", trace.Text);
+                }
+            }
+            finally
+            {
+                handler.Enabled = true;
+            }
+        }
+
+        [Fact]
         public void ReportsThatCannotBeSentAreTraced()
         {
             using (var trace = new TraceCapture())

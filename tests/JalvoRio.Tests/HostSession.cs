@@ -90,6 +90,20 @@ namespace JalvoRio.Tests
             }
         }
 
+        /// <summary>A copy of the install folder to change, as another machine's install.</summary>
+        public static string CopyInstall(string name)
+        {
+            string copy = Path.Combine(Path.GetTempPath(), name) + "/";
+            if (Directory.Exists(copy)) Directory.Delete(copy, true);
+            foreach (string file in Directory.GetFiles(Install, "*", SearchOption.AllDirectories))
+            {
+                string target = copy + file.Substring(Install.Length);
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            return copy;
+        }
+
         /// <summary>Writes a deck: one slide a title, with the notes and the picture given for it.</summary>
         public static string Deck(string name, string[] titles, string[] notes = null, byte[][] pictures = null)
         {

@@ -127,9 +127,8 @@ namespace JalvoRio.PowerPointAddIn {
                 }
 
             }
-            // The counter wraps at max_update_interval, so with a maximum of 8 it cycles from 0 to
-            // 7; an interval doubled to 8 or more never equals it again.
-            nextCheck = (nextCheck + 1) % max_update_interval;
+            // The counter runs from 1 to max_update_interval, so every doubled interval comes round.
+            nextCheck = nextCheck % max_update_interval + 1;
         }
 
         private void onUpdateReady(object o, EventArgs e) {
