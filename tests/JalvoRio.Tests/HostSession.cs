@@ -34,7 +34,7 @@ namespace JalvoRio.Tests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             };
-            process.StartInfo.EnvironmentVariables["PATH"] = Path.Combine(Root, "stubs", "bin") + ":" + Environment.GetEnvironmentVariable("PATH");
+            process.StartInfo.EnvironmentVariables["PATH"] = Path.Combine(Root, "stubs", "certutil") + ":" + Environment.GetEnvironmentVariable("PATH");
             process.StartInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
             process.OutputDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
             process.ErrorDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
