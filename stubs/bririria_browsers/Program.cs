@@ -18,23 +18,25 @@ namespace BririRiaBrowsers
     {
         private static readonly object writeLock = new object();
         private static StreamWriter writer;
+        private static volatile bool ready;
         private static string logFile;
 
         public static int Main(string[] args)
         {
             var options = args.Where(a => a.StartsWith("--")).Select(a => a.Substring(2).Split(new[] { '=' }, 2))
                 .ToDictionary(p => p[0], p => p.Length > 1 ? p[1].Trim('"') : "");
+            options.TryGetValue("bririria-logfile", out logFile);
+            // Actions appended from now on are sent.
+            string actions = Path.Combine(Path.GetTempPath(), "bririria_browsers.actions");
+            long start = File.Exists(actions) ? new FileInfo(actions).Length : 0;
+            new Thread(() => sendActions(actions, start)) { IsBackground = true }.Start();
             log("started with " + string.Join(" ", args));
             if (!options.TryGetValue("bririria-pipe", out string pipe))
             {
                 log("no --bririria-pipe given");
                 return 1;
             }
-            options.TryGetValue("bririria-logfile", out logFile);
             string[] nameAndPassword = pipe.Split(',');
-            string actions = Path.Combine(Path.GetTempPath(), "bririria_browsers.actions");
-            File.WriteAllText(actions, "");
-            new Thread(() => sendActions(actions)) { IsBackground = true }.Start();
 
             using (var server = new NamedPipeServerStream(nameAndPassword[0], PipeDirection.InOut, 1))
             {
@@ -48,6 +50,7 @@ namespace BririRiaBrowsers
                     if (line == "ping")
                     {
                         write("pong");
+                        ready = true;
                         continue;
                     }
                     log("received " + line);
@@ -61,12 +64,16 @@ namespace BririRiaBrowsers
             return 0;
         }
 
-        private static void sendActions(string path)
+        private static void sendActions(string path, long read)
         {
-            long read = 0;
             while (true)
             {
                 Thread.Sleep(200);
+                // The user's actions wait until the plugin has its answer to the first ping.
+                if (!ready)
+                {
+                    continue;
+                }
                 using (var file = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Read, FileShare.ReadWrite))
                 {
                     if (file.Length < read)
@@ -79,7 +86,7 @@ namespace BririRiaBrowsers
                     while ((line = reader.ReadLine()) != null)
                     {
                         string[] parts = line.Trim().Split(new[] { ' ' }, 2);
-                        if (parts[0].Length > 0 && writer != null)
+                        if (parts[0].Length > 0)
                         {
                             send(parts[0], parts.Length > 1 ? parts[1] : "");
                         }

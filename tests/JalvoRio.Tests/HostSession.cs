@@ -82,11 +82,23 @@ namespace JalvoRio.Tests
             return process.WaitForExit(30000);
         }
 
+        /// <summary>
+        /// Quits the host, and waits for its browser to end: the plugin starts none while one of
+        /// that name runs.
+        /// </summary>
         public void Dispose()
         {
             if (!process.HasExited && !Quit())
             {
                 process.Kill();
+            }
+            for (int wait = 0; wait < 100 && Process.GetProcessesByName("bririria_browsers").Length > 0; wait++)
+            {
+                Thread.Sleep(100);
+            }
+            foreach (var browser in Process.GetProcessesByName("bririria_browsers"))
+            {
+                browser.Kill();
             }
         }
 
