@@ -5,12 +5,17 @@ namespace Rollbar
 {
     public class RollbarConfig : RollbarLoggerConfig
     {
+        private static readonly object started = new object();
+
         public RollbarConfig(string accessToken)
             : base(accessToken, "production")
         {
-            if (!RollbarInfrastructure.Instance.IsInitialized)
+            lock (started)
             {
-                RollbarInfrastructure.Instance.Init(new RollbarInfrastructureConfig(accessToken, "production"));
+                if (!RollbarInfrastructure.Instance.IsInitialized)
+                {
+                    RollbarInfrastructure.Instance.Init(new RollbarInfrastructureConfig(accessToken, "production"));
+                }
             }
         }
     }

@@ -4,7 +4,7 @@ using System.Net;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using JalvoRio.ErrorHandler;
+using JalvoRio.ErrorHandling;
 using JalvoRio.PowerPointAdaptee.Properties;
 using System.Diagnostics;
 using System.Reflection;
@@ -182,7 +182,7 @@ namespace JalvoRio.PowerPointAdaptee
 
         private static void reportError(Exception e)
         {
-            GardaTro.HandleUnexpectedException(e, null);
+            ErrorHandler.Instance.HandleException(e);
         }
     }
 }

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using System.Collections.Specialized;
 using Newtonsoft.Json.Linq;
 using System.Net;
-using JalvoRio.ErrorHandler;
+using JalvoRio.ErrorHandling;
 using JalvoRio.PowerPointAdaptee.Properties;
 
 namespace JalvoRio.PowerPointAdaptee
@@ -222,7 +222,7 @@ namespace JalvoRio.PowerPointAdaptee
                     }
                     catch (Exception ex)
                     {
-                        GardaTro.HandleUnexpectedException(ex);
+                        ErrorHandler.Instance.HandleException(ex);
                     }
                 }
             }
@@ -284,7 +284,7 @@ namespace JalvoRio.PowerPointAdaptee
                                 }
                                 catch (Exception ex)
                                 {
-                                    GardaTro.HandleUnexpectedException(ex);
+                                    ErrorHandler.Instance.HandleException(ex);
                                 }
                             }
                         }));

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Configuration;
-using JalvoRio.ErrorHandler;
+using JalvoRio.ErrorHandling;
 
 namespace JalvoRio.PowerPointAdaptee
 {
@@ -14,7 +14,7 @@ namespace JalvoRio.PowerPointAdaptee
         /// </summary>
         public static void FeeblyStruggleWhenConfigFileIsCorrupted(ConfigurationErrorsException cee)
         {
-            GardaTro.HandleUnexpectedException(cee,null);
+            ErrorHandler.Instance.HandleException(cee);
 
             try
             {
@@ -22,7 +22,7 @@ namespace JalvoRio.PowerPointAdaptee
             }
             catch (Exception e) 
             { 
-                GardaTro.HandleUnexpectedException(e, null); 
+                ErrorHandler.Instance.HandleException(e); 
             }
         }
 

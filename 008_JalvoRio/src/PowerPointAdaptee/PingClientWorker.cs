@@ -3,7 +3,7 @@ using System.ComponentModel;
 using JalvoRio.WCFContracts;
 using System.Threading;
 using System.ServiceModel;
-using JalvoRio.ErrorHandler;
+using JalvoRio.ErrorHandling;
 
 namespace JalvoRio.PowerPointAdaptee
 {
@@ -39,13 +39,13 @@ namespace JalvoRio.PowerPointAdaptee
                 catch (CommunicationObjectFaultedException exception)
                 {
                     // A faulted channel can't be used again, so the loop ends here.
-                    GardaTro.HandleUnexpectedException(exception, null);
+                    ErrorHandler.Instance.HandleException(exception);
                     return;
                 }
                 catch (Exception exception)
                 {
                     // Other errors are reported and pinging goes on.
-                    GardaTro.HandleUnexpectedException(exception, null);
+                    ErrorHandler.Instance.HandleException(exception);
                 }
             }
         }

@@ -17,4 +17,14 @@ namespace JalvoRio.WCFContracts
     public interface IBrowserContainerProxy
     {
     }
+
+    /// <summary>
+    /// The browser's container, which the plugin pings to know it is alive.
+    /// </summary>
+    [ServiceContract]
+    public interface IBrowserContainer
+    {
+        [OperationContract]
+        void Ping();
+    }
 }

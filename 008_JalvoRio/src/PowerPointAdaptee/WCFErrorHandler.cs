@@ -2,11 +2,11 @@ using System;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Dispatcher;
-using JalvoRio.ErrorHandler;
+using JalvoRio.ErrorHandling;
 
 namespace JalvoRio.PowerPointAdaptee
 {
-	public class ErrorHandler : IErrorHandler
+	public class WCFErrorHandler : IErrorHandler
     {
         public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
         {
@@ -15,7 +15,7 @@ namespace JalvoRio.PowerPointAdaptee
 
         public bool HandleError(Exception error)
         {
-			GardaTro.HandleUnexpectedException(error, null);
+			ErrorHandler.Instance.HandleException(error);
 
             System.Diagnostics.Trace.TraceError("Caught WCF error: {0}", error.Message);
 
