@@ -117,11 +117,11 @@ namespace JalvoRio.Tests
         }
 
         /// <summary>Writes a deck: one slide a title, with the notes and the picture given for it.</summary>
-        public static string Deck(string name, string[] titles, string[] notes = null, byte[][] pictures = null)
+        public static string Deck(string name, string[] titles, string[] notes = null, byte[][] pictures = null, bool final = false)
         {
             string path = Path.Combine(Path.GetTempPath(), name + ".pptx");
             File.Delete(path);
-            var pres = new HostPresentation(new HostApplication(), path) { SlideWidth = 960, SlideHeight = 540 };
+            var pres = new HostPresentation(new HostApplication(), path) { SlideWidth = 960, SlideHeight = 540, Final = final };
             for (int i = 0; i < titles.Length; i++)
             {
                 var slide = new HostSlide(pres, 256 + i);

@@ -63,15 +63,19 @@ namespace JalvoRio.Tests
         public void ProtectedAndFinalDecksGiveTheirNotice()
         {
             string deck = HostSession.Deck("protected", new[] { "One" });
+            string final = HostSession.Deck("final", new[] { "Done" }, final: true);
             using (var host = new HostSession())
             {
                 host.Send("open --protected " + deck);
                 host.WaitFor(@"""updateWindow"".*error_help/\?error_code=protected_mode_error");
                 host.Send("close");
+                host.Send("open " + final);
+                host.WaitFor(@"""updateWindow"".*error_help/\?error_code=final_mode_error");
+                host.Send("close");
                 host.Send("open " + deck);
                 host.Send("slides");
                 host.WaitFor(@"1\. One");
-                Assert.Equal(1, host.Count("_mode_error"));
+                Assert.Equal(2, host.Count("_mode_error"));
             }
         }
 
