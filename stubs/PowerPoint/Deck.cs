@@ -26,9 +26,6 @@ namespace PowerPointHost
 
         public string Version => "16.0";
 
-        /// <summary>Queues work for the main thread.</summary>
-        public void Post(Action action) => queue.Add(action);
-
         /// <summary>Runs the queued work; the main thread calls it.</summary>
         public void RunPending()
         {

@@ -41,7 +41,7 @@ namespace JalvoRio.PowerPointAdaptee
         public bool InSlideShow { get; private set; }
 
         /// <summary>Keeps the placeholder detector's slide pictures and marks.</summary>
-        public bool Debug { get; set; }
+        public bool Debug { get; }
 
         public bool AutofitEnabled { get; private set; }
 
