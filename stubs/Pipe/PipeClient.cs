@@ -70,8 +70,7 @@ namespace Pipe
 
         /// <summary>
         /// Connects and reads until the server goes away, then connects again while Reconnect
-        /// holds. A server that does not come back in time while reconnecting is waited for
-        /// again; any other failure is a fault.
+        /// holds.
         /// </summary>
         private void run()
         {
@@ -101,7 +100,9 @@ namespace Pipe
                 }
                 catch (Exception e)
                 {
-                    if (!closing && !(reconnecting && e is TimeoutException))
+                    // Losing a server that was there (a reset, or a server that does not come
+                    // back in time) is a disconnect; any other failure is a fault.
+                    if (!closing && !(reconnecting && (e is TimeoutException || e is IOException)))
                     {
                         Fault?.Invoke(this, new MessageEventArgs { Message = e.Message });
                     }
