@@ -57,6 +57,10 @@ namespace JalvoRio.Tests
 
             Actions("msiinstallperuser", "1").Uninstall(new Hashtable());
             Assert.Null(Addin(RegistryHive.CurrentUser));
+            using (var dir = Registry.CurrentUser.CreateSubKey(@"Software\JalvoRio"))
+            {
+                dir.DeleteValue("InstallDir", false);
+            }
         }
 
         [Fact]
