@@ -293,9 +293,11 @@ namespace JalvoRio.PowerPointAdaptee
                 if (url != null)
                 {
                     Shape placeholder = slide.Placeholders.FirstOrDefault();
+                    Func<float, float> pixels = points => (float)Util.PointsToPixels(points, 96);
+                    var page = presentation.Presentation.PageSetup;
                     var bounds = placeholder == null
-                        ? new RectangleF(0, 0, (float)Util.PointsToPixels(presentation.Presentation.PageSetup.SlideWidth, 96), (float)Util.PointsToPixels(presentation.Presentation.PageSetup.SlideHeight, 96))
-                        : new RectangleF((float)Util.PointsToPixels(placeholder.Left, 96), (float)Util.PointsToPixels(placeholder.Top, 96), (float)Util.PointsToPixels(placeholder.Width, 96), (float)Util.PointsToPixels(placeholder.Height, 96));
+                        ? new RectangleF(0, 0, pixels(page.SlideWidth), pixels(page.SlideHeight))
+                        : new RectangleF(pixels(placeholder.Left), pixels(placeholder.Top), pixels(placeholder.Width), pixels(placeholder.Height));
                     peSlide.Polls.Add(new PEPoll { Url = url, Title = slide.Title, Notes = slide.Notes, Bounds = bounds });
                 }
                 slides.Add(peSlide);
