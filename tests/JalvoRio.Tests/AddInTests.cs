@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using Microsoft.Win32;
 using Xunit;
@@ -118,10 +119,21 @@ namespace JalvoRio.Tests
                     host.Send("set port 3128");
                     host.Send("press ok");
                     host.WaitFor(@"\[browser\] started with --proxy-server=proxy\.test:3128");
+                    // A browser that dies after the change is started again.
+                    foreach (var browser in Process.GetProcessesByName("bririria_browsers"))
+                    {
+                        browser.Kill();
+                    }
+                    host.WaitFor(@"\[browser\] started with --proxy-server=proxy\.test:3128", 2);
                 }
                 using (var host = new HostSession())
                 {
                     host.WaitFor(@"\[browser\] started with --proxy-server=proxy\.test:3128");
+                    // An empty port leaves the port out.
+                    host.Send("click menu-settings-network");
+                    host.Send("set port");
+                    host.Send("press ok");
+                    host.WaitFor(@"\[browser\] started with --proxy-server=proxy\.test --bririria-pipe");
                 }
             }
             finally

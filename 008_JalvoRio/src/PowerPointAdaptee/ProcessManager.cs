@@ -236,14 +236,11 @@ namespace JalvoRio.PowerPointAdaptee
 		public void RestartBrowser()
 		{
 			Trace.TraceInformation("Restarting browser process.");
-			// restartRequested is set before the kill, so a matching Exited event restarts the
-			// browser rather than reporting an unexpected exit.
 			if (BrowserProcessHandle != null)
 			{
 				Trace.TraceInformation("Killing old browser process.");
-				this.restartRequested = true;
-				// KillBrowser detaches BrowserExited from the process it held, so that flag is
-				// read only if a later Exited event still reaches this handler.
+				// KillBrowser detaches BrowserExited from the process it held, so the old
+				// browser's exit is not reported; the new one is started below.
 				KillBrowser();
 				resetBrowserId();
 			}

@@ -28,7 +28,7 @@ namespace JalvoRio.PowerPointAdaptee
             {
                 return "";
             }
-            string flags = $" --proxy-server=\"{Host}:{Port}\"";
+            string flags = Port > 0 ? $" --proxy-server=\"{Host}:{Port}\"" : $" --proxy-server=\"{Host}\"";
             if (!string.IsNullOrEmpty(Username))
             {
                 flags += $" --bririria-proxy-username=\"{Username}\" --bririria-proxy-password=\"{Password}\"";
