@@ -17,6 +17,15 @@ namespace Rollbar
                     RollbarInfrastructure.Instance.Init(new RollbarInfrastructureConfig(accessToken, "production"));
                 }
             }
+            // The service's address: ROLLBAR_ENDPOINT where it is set, such as the RollbarService
+            // stand-in's, and the package's own otherwise. The package's connectivity check tries
+            // its own service's host, not the endpoint, so it is turned off for another endpoint.
+            string endPoint = System.Environment.GetEnvironmentVariable("ROLLBAR_ENDPOINT");
+            if (!string.IsNullOrEmpty(endPoint))
+            {
+                ((RollbarDestinationOptions)RollbarDestinationOptions).EndPoint = endPoint;
+                RollbarInfrastructure.Instance.ConnectivityMonitor.Disable();
+            }
         }
     }
 }

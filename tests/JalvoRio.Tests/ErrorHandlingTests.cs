@@ -1,5 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using JalvoRio.ErrorHandling;
 using Xunit;
 
@@ -43,6 +48,38 @@ namespace JalvoRio.Tests
             finally
             {
                 handler.Enabled = true;
+            }
+        }
+
+        [Fact]
+        public void AReportReachesTheRollbarService()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var start = new ProcessStartInfo("mono", $"\"{HostSession.Install}RollbarService.exe\" {port}") { UseShellExecute = false, RedirectStandardOutput = true };
+            using (var service = Process.Start(start))
+            {
+                Assert.StartsWith("[rollbar] listening", service.StandardOutput.ReadLine());
+                Environment.SetEnvironmentVariable("ROLLBAR_ENDPOINT", $"http://127.0.0.1:{port}/api/1/");
+                try
+                {
+                    using (var host = new HostSession())
+                    {
+                        // The plugin reports a message that it cannot handle.
+                        host.Browser("pollUrl");
+                        var item = Task.Run(() => service.StandardOutput.ReadLine() + "\n" + service.StandardOutput.ReadLine());
+                        Assert.True(item.Wait(30000), "no item reached the service");
+                        string version = typeof(JalvoRio.PowerPointAdaptee.Proxy).Assembly.GetName().Version.ToString();
+                        Assert.Matches($@"^\[rollbar\] item \w+ token=\S+ level=error version={Regex.Escape(version)}\n\[rollbar\] message Message: Client message recieved error", item.Result);
+                    }
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("ROLLBAR_ENDPOINT", null);
+                    service.Kill();
+                }
             }
         }
 
