@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using JalvoRio.ErrorHandling;
@@ -54,10 +52,7 @@ namespace JalvoRio.Tests
         [Fact]
         public void AReportReachesTheRollbarService()
         {
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            int port = HostSession.FreePort();
             var start = new ProcessStartInfo("mono", $"\"{HostSession.Install}RollbarService.exe\" {port}") { UseShellExecute = false, RedirectStandardOutput = true };
             using (var service = Process.Start(start))
             {

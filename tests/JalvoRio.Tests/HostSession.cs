@@ -102,6 +102,16 @@ namespace JalvoRio.Tests
             }
         }
 
+        /// <summary>A loopback port that nothing listens on now.</summary>
+        public static int FreePort()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
         /// <summary>A copy of the install folder to change, as another machine's install.</summary>
         public static string CopyInstall(string name)
         {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using JalvoRio.PowerPointAdaptee;
@@ -37,10 +36,7 @@ namespace JalvoRio.Tests
         [Fact]
         public void ApiTaskKeepsTheSessionCookieAndSendsFailuresToTheirHandlers()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = HostSession.FreePort();
             var server = new HttpListener();
             server.Prefixes.Add($"http://127.0.0.1:{port}/");
             server.Start();

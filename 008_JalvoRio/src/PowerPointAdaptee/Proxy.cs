@@ -28,7 +28,8 @@ namespace JalvoRio.PowerPointAdaptee
             {
                 return "";
             }
-            string flags = Port > 0 ? $" --proxy-server=\"{Host}:{Port}\"" : $" --proxy-server=\"{Host}\"";
+            string server = Port > 0 ? $"{Host}:{Port}" : Host;
+            string flags = $" --proxy-server=\"{server}\"";
             if (!string.IsNullOrEmpty(Username))
             {
                 flags += $" --bririria-proxy-username=\"{Username}\" --bririria-proxy-password=\"{Password}\"";
