@@ -122,10 +122,8 @@ namespace JalvoRio.Performance
                 //don't include the all.txt
                 if (!logPath.Contains("all.txt"))
                 {
-                    // The reader is only closed when the loop ends normally, so an exception while
-                    // parsing leaves the file open.
-                    StreamReader file = new StreamReader(logPath);
-
+                    // The reader is closed even when a line fails to parse.
+                    using (StreamReader file = new StreamReader(logPath))
                     while ((line = file.ReadLine()) != null)
                     {
                         Console.WriteLine(line);
@@ -142,7 +140,6 @@ namespace JalvoRio.Performance
                         perfMarkerData.Add(key, data[1]);
                         count++;
                     }
-                    file.Close();
                 }
             }
             return perfMarkerData;
@@ -183,16 +180,17 @@ namespace JalvoRio.Performance
                                            Screen.PrimaryScreen.Bounds.Height);
 
             // Create a graphics object from the bitmap.
-            var gfxScreenshot = Graphics.FromImage(bmpScreenshot);
+            using (bmpScreenshot)
+            using (var gfxScreenshot = Graphics.FromImage(bmpScreenshot))
+            {
+                // Take the screenshot from the upper left corner to the right bottom corner.
+                gfxScreenshot.CopyFromScreen(0, 0, 0, 0,
+                                            bmpScreenshot.Size,
+                                            CopyPixelOperation.SourceCopy);
 
-            // Take the screenshot from the upper left corner to the right bottom corner.
-            gfxScreenshot.CopyFromScreen(0, 0, 0, 0,
-                                        bmpScreenshot.Size,
-                                        CopyPixelOperation.SourceCopy);
-
-            // Save the screenshot to the specified path.
-            bmpScreenshot.Save(filename, System.Drawing.Imaging.ImageFormat.Jpeg);
-            bmpScreenshot.Dispose();
+                // Save the screenshot to the specified path.
+                bmpScreenshot.Save(filename, System.Drawing.Imaging.ImageFormat.Jpeg);
+            }
         }
     }
 }
