@@ -46,13 +46,13 @@ namespace JalvoRio.PowerPointAddIn {
         public void Shutdown() {
             if (this.Remote != null) {
                 try {
-                    // The remote shutdown runs on a task that is not awaited, so this method
-                    // returns straight away, and exceptions thrown inside the task never reach
-                    // this catch.
+                    // The remote shutdown runs on a task that is waited for, so the plugin has
+                    // stopped when this returns, and its exceptions reach this catch.
                     Task t = new Task(() => {
                         this.Remote.Shutdown();
                     });
                     t.Start();
+                    t.Wait();
                 } catch (AggregateException ae) {
                     ae.Handle((e) => {
                         ErrorHandler.Instance.LogError(e);
@@ -79,6 +79,7 @@ namespace JalvoRio.PowerPointAddIn {
 
             if (regkey != null) {
                 defaultPath = (string)regkey.GetValue(installDirKey);
+                regkey.Dispose();
             }
             userkey.Dispose();
 
@@ -90,6 +91,7 @@ namespace JalvoRio.PowerPointAddIn {
                 // A non-empty machine-wide InstallDir overrides the per-user value, while an empty
                 // or missing machine value keeps whatever the user key gave.
                 defaultPath = string.IsNullOrEmpty(machineinstall) ? defaultPath : machineinstall; //fall through to user path if not found
+                regkey.Dispose();
             }
 
             machinekey.Dispose();

@@ -271,23 +271,25 @@ namespace JalvoRio.PowerPointAddIn
         {
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            XmlReader reader = XmlReader.Create(new StringReader(ribbonXml), new XmlReaderSettings() { XmlResolver = null });
-            doc.Load(reader);
-            reader.Dispose();
-
-            XmlSchemaSet sc = new XmlSchemaSet();
-
-            XmlReader reader1 = XmlReader.Create(new StringReader(JalvoRio.PowerPointAddIn.Properties.Resources.customui12));
-
-            //Load the schema from the resource
-            sc.Add("http://schemas.microsoft.com/office/2006/01/customui", reader1);
-
-            reader1.Dispose();
-
-            doc.Schemas = sc;
 
             try
             {
+                // Markup that does not parse ends up below, as a schema error does.
+                XmlReader reader = XmlReader.Create(new StringReader(ribbonXml), new XmlReaderSettings() { XmlResolver = null });
+                doc.Load(reader);
+                reader.Dispose();
+
+                XmlSchemaSet sc = new XmlSchemaSet();
+
+                XmlReader reader1 = XmlReader.Create(new StringReader(JalvoRio.PowerPointAddIn.Properties.Resources.customui12));
+
+                //Load the schema from the resource
+                sc.Add("http://schemas.microsoft.com/office/2006/01/customui", reader1);
+
+                reader1.Dispose();
+
+                doc.Schemas = sc;
+
                 // The handler logs each problem and throws on errors, which end up below.
                 doc.Validate(ValidationEventHandler);
             }

@@ -199,7 +199,8 @@ namespace JalvoRio.SharedUtilities
             RegistryKey key = AttemptToOpenSubkey(Registry.CurrentUser, JalvoRioRegistrySubkey, false);
             if (key == null) return AutoUpdatePreference.Request;
             var keyVal = key.GetValue(JalvoRioAutoUpdateSubkey, -1);
-            switch ((int)keyVal)
+            key.Dispose();
+            switch (keyVal as int? ?? -1)
             {
                 case 0: return AutoUpdatePreference.Manual;
                 case 1: return AutoUpdatePreference.Auto;
