@@ -109,6 +109,7 @@ namespace JalvoRio.Interface
 
         public void SetProxy(string host, int port, string username, string password)
         {
+            if (Adaptee == null) return;
             Adaptee.SetProxy(host, port, username, password);
         }
 
@@ -171,13 +172,13 @@ namespace JalvoRio.Interface
         }
 
         /// <summary>
-        /// Handlers are attached to the current module only. After RecomposeAdaptee swaps the
-        /// module, earlier subscriptions stay on the old one.
+        /// Handlers are attached to the current module only, and dropped while none is loaded.
+        /// After RecomposeAdaptee swaps the module, earlier subscriptions stay on the old one.
         /// </summary>
         public event LoginEventHandler LoginStateChanged
         {
-            add { Adaptee.LoginStateChanged += value; }
-            remove { Adaptee.LoginStateChanged -= value; }
+            add { if (Adaptee != null) Adaptee.LoginStateChanged += value; }
+            remove { if (Adaptee != null) Adaptee.LoginStateChanged -= value; }
         }
 
         public void FireLoginStateChanged(object sender)

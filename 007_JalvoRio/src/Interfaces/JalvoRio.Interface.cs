@@ -126,7 +126,7 @@ namespace JalvoRio.Interfaces
             {
                 // The log goes to the temp directory and is appended to across sessions. When the
                 // disk is full, messages are dropped instead of raising errors.
-                using (var listener = new FileLogTraceListener("BririRiaPresenterAdaptee")
+                var listener = new FileLogTraceListener("BririRiaPresenterAdaptee")
                 {
                     DiskSpaceExhaustedBehavior = DiskSpaceExhaustedOption.DiscardMessages,
                     Append = true,
@@ -134,8 +134,8 @@ namespace JalvoRio.Interfaces
                     BaseFileName = "BririRiaPresenterAdaptee",
                     AutoFlush = true,
                     TraceOutputOptions = TraceOptions.DateTime
-                })
-                    Trace.Listeners.Add((TraceListener)listener);
+                };
+                Trace.Listeners.Add((TraceListener)listener);
                 Trace.TraceInformation("BririRiaPresenterAdaptee log file trace listener created");
             }
             catch (Exception ex)
@@ -204,9 +204,8 @@ namespace JalvoRio.Interfaces
                 // Fills the Adaptee import once. If no export, or more than one, matches,
                 // composition throws, the error is logged below and Adaptee stays null.
                 AttributedModelServices.SatisfyImportsOnce((ICompositionService)this.container, (object)this);
-                // The directory catalog is kept in a field so RecomposeAdaptee can refresh it
-                // later.
-                aggregateCatalog.Dispose();
+                // The aggregate is left open: disposing it would dispose the directory catalog,
+                // which is kept in a field so RecomposeAdaptee can refresh it later.
             }
             catch (Exception ex)
             {
