@@ -51,6 +51,7 @@ internal static class Office365ImageData
             return null;
         }
 
+        using (logoBitmap)
         using (var memoryStream = new System.IO.MemoryStream())
         {
             logoBitmap.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Png);

@@ -180,12 +180,13 @@ namespace JalvoRio.PowerPointAdaptee
                         insertWebPage.Visible = (int)machineKey.GetValue(JalvoRio.PowerPointAdaptee.Properties.Resources.Slide_widgets) == 0;
                     }
                 }
-                // The button is hidden when both keys are missing, or when both exist without the
-                // value.
-                if ((userKey == null && machineKey == null) || (userKey.GetValue(JalvoRio.PowerPointAdaptee.Properties.Resources.Slide_widgets) == null && machineKey.GetValue(JalvoRio.PowerPointAdaptee.Properties.Resources.Slide_widgets) == null))
+                // The button is hidden when neither key holds the value.
+                if ((userKey == null && machineKey == null) || (userKey?.GetValue(JalvoRio.PowerPointAdaptee.Properties.Resources.Slide_widgets) == null && machineKey?.GetValue(JalvoRio.PowerPointAdaptee.Properties.Resources.Slide_widgets) == null))
                 {
                     insertWebPage.Visible = false;
                 }
+                userKey?.Dispose();
+                machineKey?.Dispose();
             }
             catch (Exception)
             { }

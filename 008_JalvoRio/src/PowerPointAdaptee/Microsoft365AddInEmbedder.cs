@@ -835,7 +835,7 @@ namespace JalvoRio.PowerPointAdaptee
                             {
                                 // The tag part is read as raw XML. Any element with local name
                                 // "tag" counts, whatever its namespace.
-                                using (var xmlReader = System.Xml.XmlReader.Create(tagsPart.GetStream()))
+                                using (var xmlReader = System.Xml.XmlReader.Create(tagsPart.GetStream(), new System.Xml.XmlReaderSettings { CloseInput = true }))
                                 {
                                     while (xmlReader.Read())
                                     {

@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using JalvoRio.ErrorHandling;
 using JalvoRio.SharedUtilities;
@@ -27,8 +28,8 @@ namespace JalvoRio.PowerPointAdaptee {
         ErrorHandler.Instance.HandleError("win_notification_controller_null", "Null IWebAppController passed to ModalNotificationStrategy ");
         return;
       }
-      // Error code and message are appended to the query without URL encoding.
-      WebAppController.OpenWebApp(AppRoute.ErrorHelp, "?error_code=" + message.errorCode + "&message=" + message.message, "", new Rectangle(WINDOW_ORIGIN, SIZE), false);
+      // Error code and message are encoded as query values.
+      WebAppController.OpenWebApp(AppRoute.ErrorHelp, "?error_code=" + Uri.EscapeDataString(message.errorCode) + "&message=" + Uri.EscapeDataString(message.message), "", new Rectangle(WINDOW_ORIGIN, SIZE), false);
     }
   }
 }

@@ -168,6 +168,11 @@ namespace JalvoRio.PowerPointAdaptee
             // The title is reset on every Shown because the form is hidden and shown again, so the
             // user name is never appended twice.
             Text = oldTitle;
+            // A new showing starts a new selection: group loads that an earlier one left pending
+            // or failed are forgotten, and the insert button is ready again.
+            groupFetchesInFlight = 0;
+            select.Text = "Insert Selected Polls";
+            select.Enabled = true;
             ShowLoadingNode();
             FetchGroups();
             Settings s = Settings.Default;
@@ -184,8 +189,9 @@ namespace JalvoRio.PowerPointAdaptee
 
         void TreeNodeDoubleClick(Object sender, TreeNodeMouseClickEventArgs e)
         {
-            // Double-clicking a group only toggles it; only a poll inserts.
-            if ((e.Node.Tag as NodeTag).type != NodeTag.Type.Group)
+            // Double-clicking a group only toggles it; only a poll inserts, and the loading
+            // placeholder, which has no tag, does nothing.
+            if (e.Node.Tag is NodeTag tag && tag.type != NodeTag.Type.Group)
             {
                 selectPolls();
             }
@@ -307,6 +313,8 @@ namespace JalvoRio.PowerPointAdaptee
             {
                 TreeNode n = w.Node;
                 NodeTag tag = n.Tag as NodeTag;
+                // The loading placeholder has no tag and adds nothing.
+                if (tag == null) continue;
 
                 // Groups with no polls add nothing and start no fetch.
                 if (tag.type == NodeTag.Type.Group && tag.pollCount > 0)

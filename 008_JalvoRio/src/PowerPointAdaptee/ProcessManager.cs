@@ -392,7 +392,7 @@ namespace JalvoRio.PowerPointAdaptee
 				// Start the process with the info we specified.
 				this.BrowserProcess = Process.Start(startInfo);
 
-				if (BrowserProcess != null || BrowserProcess.HasExited)
+				if (BrowserProcess != null && !BrowserProcess.HasExited)
 				{
 					// Watch when it exits
 					BrowserProcess.EnableRaisingEvents = true;
@@ -463,6 +463,7 @@ namespace JalvoRio.PowerPointAdaptee
 			{
 				ErrorHandler.Instance.LogError("win_electron_process_unexpected_exit", "Browser process exited.");
 				// Null the browser process
+				this.BrowserProcess.Dispose();
 				this.BrowserProcess = null;
 
 				// This is an unexpected error if the browser is shut down.
@@ -511,6 +512,7 @@ namespace JalvoRio.PowerPointAdaptee
 			{
 				// We aren't monitoring the process anymore
 				BrowserProcess.Exited -= BrowserExited;
+				BrowserProcess.Dispose();
 				BrowserProcess = null;
 			}
 

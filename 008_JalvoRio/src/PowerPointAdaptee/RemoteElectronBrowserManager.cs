@@ -82,8 +82,8 @@ namespace JalvoRio.PowerPointAdaptee {
                 return;
             }
             if (disposing) {                
-                // Throws if ForceRestart was never called, since the timer is only created there.
-                this.forceRestartTimer.Dispose();
+                // The timer is only created by ForceRestart.
+                this.forceRestartTimer?.Dispose();
                 this.processManager.Dispose();
             }
             this.isDisposed = true;
@@ -104,6 +104,7 @@ namespace JalvoRio.PowerPointAdaptee {
                 Trace.TraceInformation("Process manager is not null, cleaning up and restarting broswer.");
                 processManager.BrowserError -= new ProcessManager.BrowserErrorEventHandler(NotifyBrowserFaulted);
                 processManager.BrowserIntegrityError -= new ProcessManager.BrowserErrorEventHandler(OnBrowserIntegrityError);
+                processManager.Dispose();
             }
             
             this.processManager = new ProcessManager(generateSlidewareUserAgentString(), Util.OsIdentifier, pipePassword, pipeName, null, this.isDebuggingMain, showHiddenWindows, this.isDebuggingRenderers, isVerboseLogging, false, isDebuggingInVsCode);
@@ -142,9 +143,8 @@ namespace JalvoRio.PowerPointAdaptee {
         private void start() {
             createPipe();
 
-            // Reads the pipe name from spc, so a failed createPipe leaves spc null and this line
-            // throws before the later null check is reached.
-            setupProcessManager(spc.PipeName, spc.PipePassword);
+            // A failed createPipe leaves spc null: the browser still starts, with no pipe to join.
+            setupProcessManager(spc?.PipeName, spc?.PipePassword);
             if (!processManager.BrowserRunning()) {
                 Trace.TraceInformation("Restarting browser");
                 processManager.RestartBrowser();
@@ -214,11 +214,12 @@ namespace JalvoRio.PowerPointAdaptee {
 
 
         /// <summary>
-        /// Runs on a pool thread; disposing after the first run stops the one-second period from
-        /// starting the browser again.
+        /// Runs once on a pool thread, under the lock that the connection check restarts under.
         /// </summary>
         private void onForceRestartTimerTimeout() {
-            this.start();
+            lock (protection) {
+                this.start();
+            }
             this.forceRestartTimer.Dispose();
         }
 
@@ -253,11 +254,11 @@ namespace JalvoRio.PowerPointAdaptee {
             Trace.TraceInformation("Forcing electron browser restart");
             forceShutDown();
 
-            // Due time zero fires immediately on a pool thread; the one-second period only matters
-            // if the callback has not yet disposed the timer.
+            // The timer is set before it fires once, at once, on a pool thread.
             forceRestartTimer = new System.Threading.Timer((x) => {
                 this.onForceRestartTimerTimeout();
-            }, null, 0, 1000);
+            }, null, Timeout.Infinite, Timeout.Infinite);
+            forceRestartTimer.Change(0, Timeout.Infinite);
         }
 
         public void Shutdown() => shutdownIPCAndCloseProcess();

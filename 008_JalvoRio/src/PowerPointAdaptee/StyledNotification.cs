@@ -26,9 +26,9 @@ namespace JalvoRio.PowerPointAdaptee
 			Trace.TraceInformation( "Showing user notification" );
 			Trace.TraceInformation( $"Header: {header}" );
 			Trace.TraceInformation( $"Body: {body}" );
-			// The body travels as the message query parameter, in a fixed 400 by 220 window at the
-			// shared origin.
-			appController.OpenWebApp(AppRoute.NOTIFICATION, $"?message={body}", header, new Rectangle(RibbonCustomization.WINDOW_ORIGIN, new Size(400, 220)), false);
+			// The body travels, encoded, as the message query parameter, in a fixed 400 by 220
+			// window at the shared origin.
+			appController.OpenWebApp(AppRoute.NOTIFICATION, $"?message={System.Uri.EscapeDataString(body)}", header, new Rectangle(RibbonCustomization.WINDOW_ORIGIN, new Size(400, 220)), false);
 		}
 	}
 }

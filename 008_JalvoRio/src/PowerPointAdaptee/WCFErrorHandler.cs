@@ -8,9 +8,11 @@ namespace JalvoRio.PowerPointAdaptee
 {
 	public class WCFErrorHandler : IErrorHandler
     {
+        /// <summary>
+        /// WCF calls HandleError for the same error after this, which reports it once.
+        /// </summary>
         public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
         {
-            HandleError(error);
         }
 
         public bool HandleError(Exception error)

@@ -220,18 +220,26 @@ namespace JalvoRio.SharedUtilities
             {
                 // Avoiding opening and closing the temporary directory in browser for reading log files
                 string tempDir = PathUtilities.GetTemporaryDirectory();
-                // The log name is resolved against the temp path, and a copy is read rather than
-                // the file itself.
-                var latestLogFile = CopyLogFile(Path.Combine(Path.GetTempPath(), logFile), tempDir);
-
-                if (!File.Exists(latestLogFile))
+                try
                 {
-                    Trace.TraceError("Unable to include Electron error with Rollbar message. No logs not found at: " 
-                        + latestLogFile);
-                    return null;
-                }
+                    // The log name is resolved against the temp path, and a copy is read rather
+                    // than the file itself.
+                    var latestLogFile = CopyLogFile(Path.Combine(Path.GetTempPath(), logFile), tempDir);
 
-                return File.ReadAllLines(latestLogFile);
+                    if (!File.Exists(latestLogFile))
+                    {
+                        Trace.TraceError("Unable to include Electron error with Rollbar message. No logs not found at: " 
+                            + latestLogFile);
+                        return null;
+                    }
+
+                    return File.ReadAllLines(latestLogFile);
+                }
+                finally
+                {
+                    // The copy is only read here, so its folder goes once the lines are in.
+                    Directory.Delete(tempDir, true);
+                }
             } catch (IOException ex)
             {
                 Trace.TraceError("GetLogLines " + ex.ToString());

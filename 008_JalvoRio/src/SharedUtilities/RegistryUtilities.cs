@@ -205,9 +205,11 @@ namespace JalvoRio.SharedUtilities
                 return AutoUpdatePreference.Request;
             }
 
-            // Any value other than 0 or 1, including the -1 default for a missing value, maps to
-            // Request.
-            switch ((int)bririRiaRegistryKey.GetValue(JalvoRioAutoUpdateSubkey, -1))
+            // Any value other than 0 or 1, including the -1 default for a missing value and a
+            // value that is not a number, maps to Request.
+            object autoUpdate = bririRiaRegistryKey.GetValue(JalvoRioAutoUpdateSubkey, -1);
+            bririRiaRegistryKey.Dispose();
+            switch (autoUpdate as int? ?? -1)
             {
                 case 0:
                     return AutoUpdatePreference.Manual;
