@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.InteropServices;
 
 namespace JalvoRio.WCFContracts
@@ -8,10 +9,21 @@ namespace JalvoRio.WCFContracts
     public static class NativeMethods
     {
         /// <summary>
-        /// Field order and Unicode strings must match the native structure, so members are not
-        /// reordered.
+        /// Field order must match the native structure, so members are not reordered. WinHTTP
+        /// allocates the strings with GlobalAlloc, and the caller frees them with GlobalFree.
         /// </summary>
-        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        [StructLayout(LayoutKind.Sequential)]
+        private struct NativeIeProxyConfig
+        {
+            public bool fAutoDetect;
+            public IntPtr lpszAutoConfigUrl;
+            public IntPtr lpszProxy;
+            public IntPtr lpszProxyBypass;
+        }
+
+        /// <summary>
+        /// The current user's proxy settings, copied out of the native structure.
+        /// </summary>
         public struct WinHttpCurrentUserIeProxyConfig
         {
             public bool fAutoDetect     { private get; set; }
@@ -50,7 +62,22 @@ namespace JalvoRio.WCFContracts
         }
 
         [DllImport("winhttp.dll", EntryPoint = "WinHttpGetIEProxyConfigForCurrentUser", SetLastError=true)]
-        private static extern bool WinHttpGetIEProxyConfigForCurrentUser(ref WinHttpCurrentUserIeProxyConfig pProxyConfig);
+        private static extern bool WinHttpGetIEProxyConfigForCurrentUser(ref NativeIeProxyConfig pProxyConfig);
+
+        [DllImport("kernel32.dll")]
+        private static extern IntPtr GlobalFree(IntPtr hMem);
+
+        /// <summary>Copies a native string, or null for none, and frees it.</summary>
+        private static string take(IntPtr text)
+        {
+            if (text == IntPtr.Zero)
+            {
+                return null;
+            }
+            string copy = Marshal.PtrToStringUni(text);
+            GlobalFree(text);
+            return copy;
+        }
 
         /// <summary>
         /// The call's result is ignored; on failure the zero-initialised struct is returned, so
@@ -58,10 +85,16 @@ namespace JalvoRio.WCFContracts
         /// </summary>
         public static WinHttpCurrentUserIeProxyConfig GetSystemProxyConfig()
         {
-            WinHttpCurrentUserIeProxyConfig proxyConfig = default(WinHttpCurrentUserIeProxyConfig);
-            WinHttpGetIEProxyConfigForCurrentUser(ref proxyConfig);
+            NativeIeProxyConfig native = default(NativeIeProxyConfig);
+            WinHttpGetIEProxyConfigForCurrentUser(ref native);
 
-            return proxyConfig;
+            return new WinHttpCurrentUserIeProxyConfig
+            {
+                fAutoDetect = native.fAutoDetect,
+                lpszAutoConfigUrl = take(native.lpszAutoConfigUrl),
+                lpszProxy = take(native.lpszProxy),
+                lpszProxyBypass = take(native.lpszProxyBypass)
+            };
         }
     }
 }
