@@ -274,6 +274,8 @@ namespace JalvoRio.Browsers
             {
                 if (webControl != null)
                 {
+                    // The key hooks go while the window's source can still be found.
+                    HookKeyboardEvents(false);
                     // CleanUpAll is called before Close so the browser views are released while
                     // the window still exists.
                     model.CleanUpAll();
@@ -455,7 +457,7 @@ namespace JalvoRio.Browsers
         /// <param name="hook"> Boolean to represent whether or not we're trying to hook something. </param>
         private void HookKeyboardEvents(bool hook) {
             // The source is looked up again on each call, so after closing it may be null and the
-            // hooks are then not removed.
+            // hooks are then not removed; Destroy removes them before it closes.
             hwndSource = (HwndSource)PresentationSource.FromVisual(webControl);
 
             if (hwndSource != null && hwndSource.Handle != System.IntPtr.Zero)
