@@ -64,6 +64,38 @@ namespace JalvoRio.Tests
         }
 
         [Fact]
+        public void APerUserInstallTrustsTheManifestItRegisters()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\VSTO\Security\Inclusion", false);
+            // The install folder is only in HKLM.
+            using (var dir = Registry.LocalMachine.CreateSubKey(@"Software\JalvoRio"))
+            {
+                dir.SetValue("InstallDir", @"C:\Program Files (x86)\JalvoRio");
+            }
+            try
+            {
+                Actions("msiinstallperuser", "1").Install(new Hashtable());
+                const string manifest = @"file://C:\Program Files (x86)\JalvoRio\PEPPTAddin.vsto";
+                using (var key = Addin(RegistryHive.CurrentUser))
+                {
+                    Assert.Equal(manifest + "|vstolocal", key.GetValue("Manifest"));
+                }
+                using (var inclusions = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\VSTO\Security\Inclusion"))
+                {
+                    Assert.Contains(manifest, inclusions.GetSubKeyNames().Select(name => inclusions.OpenSubKey(name).GetValue("Url")));
+                }
+                Actions("msiinstallperuser", "1").Uninstall(new Hashtable());
+            }
+            finally
+            {
+                using (var dir = Registry.LocalMachine.CreateSubKey(@"Software\JalvoRio"))
+                {
+                    dir.DeleteValue("InstallDir", false);
+                }
+            }
+        }
+
+        [Fact]
         public void AllUsersWinsOverPerUserInBothInstallAndUninstall()
         {
             Actions("msiinstallperuser", "1", "allusers", "1").Install(new Hashtable());

@@ -177,7 +177,7 @@ namespace JalvoRio.PowerPointAdaptee
 
                 // get manifest
                 key.SetValue("Manifest", formatManifest(peruser), RegistryValueKind.String);
-
+                key.Dispose();
 
             }
         }
@@ -248,9 +248,14 @@ namespace JalvoRio.PowerPointAdaptee
             return manfstPath;
         }
 
+        /// <summary>
+        /// The manifest that formatManifest registers for a per-user install, with the same
+        /// fallback to the HKLM install directory.
+        /// </summary>
         private string formatInclusion()
         {
-            return String.Format(culture, this.Manifest, installDirFromRegistry(true));
+            var dir = installDirFromRegistry(true);
+            return String.Format(culture, this.Manifest, string.IsNullOrEmpty(dir) ? installDirFromRegistry(false) : dir);
         }
 
         private string installDirFromRegistry(bool peruser)
@@ -277,6 +282,7 @@ namespace JalvoRio.PowerPointAdaptee
                         // The cast throws if InstallDir is not a string value; the catch then
                         // returns an empty string.
                         toReturn = (string)prgmsfiles.GetValue("InstallDir");
+                        prgmsfiles.Dispose();
                     }
 
                     regkey.Dispose();
@@ -491,7 +497,9 @@ namespace JalvoRio.PowerPointAdaptee
                 shortcut.Hotkey = "Ctrl+Shift+P";
 
                 //Shortcut File full path
-                shortcut.TargetPath = installDirFromRegistry(true) + @"\bririria_browsers-win32-x64\bririria_browsers.exe";
+                // A machine-wide install keeps its install directory in HKLM only.
+                string dir = installDirFromRegistry(true);
+                shortcut.TargetPath = (string.IsNullOrEmpty(dir) ? installDirFromRegistry(false) : dir) + @"\bririria_browsers-win32-x64\bririria_browsers.exe";
 
                 //Shortcut application arguments
                 shortcut.Arguments = "--standalone --presenterUrl \"https://staging.presenter.example?mode=integration\"";

@@ -290,7 +290,8 @@ namespace JalvoRio.SharedUtilities
             }
 
             // otherwise, the user will expect the preferences specified in the key
-            int val = (int)peKey.GetValue(JalvoRioAutoUpdateSubkey, -1); // we need the extra variable to avoid a strange boxed type weirdness
+            int val = peKey.GetValue(JalvoRioAutoUpdateSubkey, -1) as int? ?? -1; // we need the extra variable to avoid a strange boxed type weirdness
+            peKey.Dispose();
 
             switch (val)
             {
@@ -319,6 +320,7 @@ namespace JalvoRio.SharedUtilities
         {
             RegistryKey AutoUpdaterSubkey = AttemptToOpenSubkey(Microsoft.Win32.Registry.CurrentUser, JalvoRioAutoUpdaterRegistrySubkey, false);
             object bririRiaVersion = (AutoUpdaterSubkey != null) ? AutoUpdaterSubkey.GetValue("version") : null;
+            AutoUpdaterSubkey?.Dispose();
 
             if (bririRiaVersion != null)
             {
