@@ -176,21 +176,28 @@ namespace JalvoRio.ErrorHandling
             {
                 try
                 {
+                    // The message is traced even when Enabled is false. Enabled only gates the
+                    // network send.
+                    System.Diagnostics.Trace.TraceError(message);
+
                     var custom = new Dictionary<string, object>();
                     var uri = new Uri(Assembly.GetExecutingAssembly().CodeBase);
 
                     // The version tag is read from JalvoRio.PowerPointAdaptee.dll in the same
                     // folder as this assembly. CodeBase is a file URI, so it goes through
                     // Uri.LocalPath to get a usable directory. If that file is missing or can't
-                    // load, the catch below runs and neither the message trace nor the send
-                    // happens.
+                    // load, the error is sent without the version.
                     string path = Path.Combine(Path.GetDirectoryName(uri.LocalPath), "JalvoRio.PowerPointAdaptee.dll");
-                    string version = Assembly.LoadFile(path).GetName().Version.ToString();
-                    custom.Add("version", version);
+                    try
+                    {
+                        string version = Assembly.LoadFile(path).GetName().Version.ToString();
+                        custom.Add("version", version);
+                    }
+                    catch (Exception ex)
+                    {
+                        System.Diagnostics.Trace.TraceError("No version for rollbar " + ex.Message);
+                    }
 
-                    // The message is traced even when Enabled is false. Enabled only gates the
-                    // network send.
-                    System.Diagnostics.Trace.TraceError(message);
                     System.Diagnostics.Trace.TraceError("Sending error to rollbar");
                     if (!this.Enabled)
                     {

@@ -21,7 +21,7 @@ namespace JalvoRio.ErrorHandler {
 			string extraString = "";
 
 			extraString += e.ToString();
-			extraString += extraInfo;
+			extraString += extraInfo == null ? "" : string.Join(", ", extraInfo.Select(pair => pair.Key + ": " + pair.Value));
 
 			Trace.TraceError("An unexpected error occurred.\n"
 				+ extraString + "\n");
