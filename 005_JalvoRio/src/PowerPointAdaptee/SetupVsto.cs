@@ -249,13 +249,21 @@ namespace JalvoRio.PowerPointAdaptee
         }
 
         /// <summary>
-        /// The manifest that formatManifest registers for a per-user install, with the same
-        /// fallback to the HKLM install directory.
+        /// The manifest that formatManifest registers for a per-user install.
         /// </summary>
         private string formatInclusion()
         {
+            return String.Format(culture, this.Manifest, userOrMachineInstallDir());
+        }
+
+        /// <summary>
+        /// The HKCU install directory, or the HKLM one where HKCU has none, the fallback that
+        /// formatManifest makes for a per-user install.
+        /// </summary>
+        private string userOrMachineInstallDir()
+        {
             var dir = installDirFromRegistry(true);
-            return String.Format(culture, this.Manifest, string.IsNullOrEmpty(dir) ? installDirFromRegistry(false) : dir);
+            return string.IsNullOrEmpty(dir) ? installDirFromRegistry(false) : dir;
         }
 
         private string installDirFromRegistry(bool peruser)
@@ -498,8 +506,7 @@ namespace JalvoRio.PowerPointAdaptee
 
                 //Shortcut File full path
                 // A machine-wide install keeps its install directory in HKLM only.
-                string dir = installDirFromRegistry(true);
-                shortcut.TargetPath = (string.IsNullOrEmpty(dir) ? installDirFromRegistry(false) : dir) + @"\bririria_browsers-win32-x64\bririria_browsers.exe";
+                shortcut.TargetPath = userOrMachineInstallDir() + @"\bririria_browsers-win32-x64\bririria_browsers.exe";
 
                 //Shortcut application arguments
                 shortcut.Arguments = "--standalone --presenterUrl \"https://staging.presenter.example?mode=integration\"";
