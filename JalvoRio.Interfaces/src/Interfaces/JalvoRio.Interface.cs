@@ -135,7 +135,7 @@ namespace JalvoRio.Interfaces
                     AutoFlush = true,
                     TraceOutputOptions = TraceOptions.DateTime
                 };
-                Trace.Listeners.Add((TraceListener)listener);
+                Trace.Listeners.Add(listener);
                 Trace.TraceInformation("BririRiaPresenterAdaptee log file trace listener created");
             }
             catch (Exception ex)
@@ -148,7 +148,7 @@ namespace JalvoRio.Interfaces
         public void Dispose()
         {
             this.dispose(true);
-            GC.SuppressFinalize((object)this);
+            GC.SuppressFinalize(this);
         }
 
         /// <summary>
@@ -175,14 +175,12 @@ namespace JalvoRio.Interfaces
             Trace.TraceError(e.Message);
             if (!(e is ReflectionTypeLoadException))
                 return;
-            ReflectionTypeLoadException reflectionTypeLoadException = e as ReflectionTypeLoadException;
-            Exception[] loaderExceptions = reflectionTypeLoadException.LoaderExceptions;
             Trace.TraceError("LoaderExceptions:");
-            foreach (Exception message in loaderExceptions)
+            foreach (Exception loaderException in ((ReflectionTypeLoadException)e).LoaderExceptions)
             {
-                Trace.TraceError(message.Message);
-                if (message.InnerException != null)
-                    Trace.TraceError(message.InnerException.Message);
+                Trace.TraceError(loaderException.Message);
+                if (loaderException.InnerException != null)
+                    Trace.TraceError(loaderException.InnerException.Message);
             }
         }
 
@@ -198,18 +196,18 @@ namespace JalvoRio.Interfaces
                 // Only assemblies in the folder whose file names start with JalvoRio are scanned
                 // for exports.
                 this.directoryCatalog = new DirectoryCatalog(path, "JalvoRio*");
-                aggregateCatalog.Catalogs.Add((ComposablePartCatalog)this.directoryCatalog);
+                aggregateCatalog.Catalogs.Add(this.directoryCatalog);
                 Trace.TraceInformation("Catalog created");
-                this.container = new CompositionContainer((ComposablePartCatalog)aggregateCatalog, Array.Empty<ExportProvider>());
+                this.container = new CompositionContainer(aggregateCatalog);
                 // Fills the Adaptee import once. If no export, or more than one, matches,
                 // composition throws, the error is logged below and Adaptee stays null.
-                AttributedModelServices.SatisfyImportsOnce((ICompositionService)this.container, (object)this);
+                this.container.SatisfyImportsOnce(this);
                 // The aggregate is left open: disposing it would dispose the directory catalog,
                 // which is kept in a field so RecomposeAdaptee can refresh it later.
             }
             catch (Exception ex)
             {
-                AdapterShim.PrintException(ex);
+                PrintException(ex);
             }
         }
 
@@ -227,27 +225,24 @@ namespace JalvoRio.Interfaces
         {
             // Cleared first so that while recomposing, and after any failure, callers see no
             // adaptee rather than a stale one.
-            this.Adaptee = (IAdaptee)null;
+            this.Adaptee = null;
             try
             {
                 // Rescans the folder, so assemblies added or removed since loading are picked up.
                 this.directoryCatalog.Refresh();
-                AttributedModelServices.ComposeParts(this.container, new object[1]
-                {
-                    (object) this.directoryCatalog.Parts
-                });
+                this.container.ComposeParts(this.directoryCatalog.Parts);
                 // Takes the first IAdaptee export, or null when there is none. Any others are
                 // ignored.
-                this.Adaptee = this.container.GetExports<IAdaptee>().ToList<Lazy<IAdaptee>>().Count > 0 ? this.container.GetExports<IAdaptee>().ToList<Lazy<IAdaptee>>()[0].Value : (IAdaptee)null;
+                this.Adaptee = this.container.GetExports<IAdaptee>().ToList().Count > 0 ? this.container.GetExports<IAdaptee>().ToList()[0].Value : null;
             }
             catch (Exception ex)
             {
-                AdapterShim.PrintException(ex);
-                this.Adaptee = (IAdaptee)null;
+                PrintException(ex);
+                this.Adaptee = null;
             }
         }
 
-        public void Setup(nint ribbon)
+        public void Setup(IntPtr ribbon)
         {
             if (this.Adaptee == null)
                 return;
@@ -258,7 +253,7 @@ namespace JalvoRio.Interfaces
             lifetimeService.Renew(TimeSpan.FromDays(1825.0));
             // The add-in base is always passed as null, so an adaptee must not rely on that
             // argument in Setup.
-            this.Adaptee.Setup((AddInBase)null, (IRibbon)Marshal.GetObjectForIUnknown(ribbon));
+            this.Adaptee.Setup(null, (IRibbon)Marshal.GetObjectForIUnknown(ribbon));
         }
 
         public void SetProxy(string host, int port, string username, string password)
@@ -268,7 +263,7 @@ namespace JalvoRio.Interfaces
             this.Adaptee.SetProxy(host, port, username, password);
         }
 
-        public void Startup(nint app)
+        public void Startup(IntPtr app)
         {
             if (this.Adaptee == null)
                 return;
@@ -285,28 +280,28 @@ namespace JalvoRio.Interfaces
             this.Adaptee.Shutdown();
         }
 
-        public void Open(nint Pres)
+        public void Open(IntPtr Pres)
         {
             if (this.Adaptee == null)
                 return;
             this.Adaptee.Open((Presentation)Marshal.GetObjectForIUnknown(Pres));
         }
 
-        public void NewPresentation(nint Pres)
+        public void NewPresentation(IntPtr Pres)
         {
             if (this.Adaptee == null)
                 return;
             this.Adaptee.NewPresentation((Presentation)Marshal.GetObjectForIUnknown(Pres));
         }
 
-        public void Save(nint Pres)
+        public void Save(IntPtr Pres)
         {
             if (this.Adaptee == null)
                 return;
             this.Adaptee.Save((Presentation)Marshal.GetObjectForIUnknown(Pres));
         }
 
-        public void Begin(nint wn)
+        public void Begin(IntPtr wn)
         {
             if (this.Adaptee == null)
                 return;
@@ -314,14 +309,14 @@ namespace JalvoRio.Interfaces
             this.Adaptee.Begin((SlideShowWindow)Marshal.GetObjectForIUnknown(wn));
         }
 
-        public void Next(nint wn)
+        public void Next(IntPtr wn)
         {
             if (this.Adaptee == null)
                 return;
             this.Adaptee.Next((SlideShowWindow)Marshal.GetObjectForIUnknown(wn));
         }
 
-        public void End(nint Pres)
+        public void End(IntPtr Pres)
         {
             if (this.Adaptee == null)
                 return;
@@ -330,7 +325,7 @@ namespace JalvoRio.Interfaces
             this.Adaptee.End((Presentation)Marshal.GetObjectForIUnknown(Pres));
         }
 
-        public void SlideSelectionChanged(nint SlideRange)
+        public void SlideSelectionChanged(IntPtr SlideRange)
         {
             if (this.Adaptee == null)
                 return;
@@ -338,7 +333,7 @@ namespace JalvoRio.Interfaces
             this.Adaptee.SlideSelectionChanged((SlideRange)Marshal.GetObjectForIUnknown(SlideRange));
         }
 
-        public void PresentationNewSlide(nint slide)
+        public void PresentationNewSlide(IntPtr slide)
         {
             if (this.Adaptee == null)
                 return;
@@ -357,38 +352,38 @@ namespace JalvoRio.Interfaces
         /// </summary>
         public override object InitializeLifetimeService()
         {
-            return (object)null;
+            return null;
         }
 
-        public void AfterPresentationOpen(nint Pres)
+        public void AfterPresentationOpen(IntPtr Pres)
         {
             if (this.Adaptee == null)
                 return;
             this.Adaptee.AfterPresentationOpen((Presentation)Marshal.GetObjectForIUnknown(Pres));
         }
 
-        public void AfterNewPresentation(nint Pres)
+        public void AfterNewPresentation(IntPtr Pres)
         {
             if (this.Adaptee == null)
                 return;
             this.Adaptee.AfterNewPresentation((Presentation)Marshal.GetObjectForIUnknown(Pres));
         }
 
-        public void PresentationClose(nint Pres)
+        public void PresentationClose(IntPtr Pres)
         {
             if (this.Adaptee == null)
                 return;
             this.Adaptee.PresentationClose((Presentation)Marshal.GetObjectForIUnknown(Pres));
         }
 
-        public void PresentationCloseFinal(nint Pres)
+        public void PresentationCloseFinal(IntPtr Pres)
         {
             if (this.Adaptee == null)
                 return;
             this.Adaptee.PresentationCloseFinal((Presentation)Marshal.GetObjectForIUnknown(Pres));
         }
 
-        public void WindowSelectionChange(nint Selection)
+        public void WindowSelectionChange(IntPtr Selection)
         {
             if (this.Adaptee == null)
                 return;
