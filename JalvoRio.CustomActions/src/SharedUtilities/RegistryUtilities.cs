@@ -230,9 +230,9 @@ namespace JalvoRio.SharedUtilities
                     }
                 }
             }
-            catch (Exception degenerp)
+            catch (Exception e)
             {
-                Trace.TraceError("Unexpected exception caught when checking whether updates are disabled. \r\n{0}", degenerp.Message);
+                Trace.TraceError("Unexpected exception caught when checking whether updates are disabled. \r\n{0}", e.Message);
             }
 
             return updateDisabled;
@@ -257,10 +257,10 @@ namespace JalvoRio.SharedUtilities
                 Trace.TraceError("The current user {0} does not have read permissions to HKCU\\{1} subkey. Please contact IT about this registry key's permissions.", Environment.UserName, subkeyName);
                 Trace.TraceError(e.Message);
             }
-            catch (Exception degenerp)
+            catch (Exception e)
             {
                 Trace.TraceError("Unexpected exception upon opening HKCU\\{0}", subkeyName);
-                Trace.TraceError(degenerp.Message);
+                Trace.TraceError(e.Message);
             }
 
             return null;

@@ -28,11 +28,11 @@ namespace JalvoRio.PowerPointAdaptee
         internal Microsoft.Office.Tools.Ribbon.RibbonButton insertWebPage;
         internal Microsoft.Office.Tools.Ribbon.RibbonButton aboutButton;
 
-        private Adaptee f;
+        private Adaptee adaptee;
 
         public Adaptee Adaptee {
-            get { return f; }
-            set { f = value; }
+            get { return adaptee; }
+            set { adaptee = value; }
         }
         private TemplateSlide currentTemplate = null;
             

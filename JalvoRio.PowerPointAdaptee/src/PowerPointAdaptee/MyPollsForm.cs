@@ -251,20 +251,20 @@ namespace JalvoRio.PowerPointAdaptee
                             JObject o = (JObject)p;
                             // Each poll object has one key, and that key names the poll type. For
                             // a key "foo" the URL becomes htmlpolls_url + "/foos/" + permalink.
-                            String s2 = o.Properties().ToArray()[0].Name;
+                            String typeString = o.Properties().ToArray()[0].Name;
 
-                            NodeTag.Type type = NodeTag.typeLookup.ContainsKey(s2) ? NodeTag.typeLookup[s2] : NodeTag.Type.SomeOtherPoll;
+                            NodeTag.Type type = NodeTag.typeLookup.ContainsKey(typeString) ? NodeTag.typeLookup[typeString] : NodeTag.Type.SomeOtherPoll;
 
                             TreeNode n = new TreeNode();
-                            n.Text = o[s2]["title"].ToString();
+                            n.Text = o[typeString]["title"].ToString();
                             n.Tag = new NodeTag
                             {
-                                id = int.Parse(o[s2]["id"].ToString()),
+                                id = int.Parse(o[typeString]["id"].ToString()),
                                 type = type,
-                                typeString = s2,
-                                description = o[s2]["title"].ToString(),
-                                sequence = float.Parse(o[s2]["sequence"].ToString()),
-                                url = String.Format("{0}/{1}s/{2}", s.htmlpolls_url, s2.ToString(), o[s2]["permalink"].ToString()),
+                                typeString = typeString,
+                                description = o[typeString]["title"].ToString(),
+                                sequence = float.Parse(o[typeString]["sequence"].ToString()),
+                                url = String.Format("{0}/{1}s/{2}", s.htmlpolls_url, typeString, o[typeString]["permalink"].ToString()),
                                 json = o,
                                 groupId = tag.id
                             };

@@ -311,18 +311,18 @@ namespace JalvoRio.PowerPointAdaptee
 					// Insert a slide containing the given URL selecting the title given.
 					case "insertSlideWidget":
 						Trace.TraceInformation($"insertSlideWidget");
-						var data = IpcMessage.ObjectFromJson<InsertSlideWidgetMessage>(message.data);
-						adaptee.AddWebSlide(data.url, data.title);
+						var widgetData = IpcMessage.ObjectFromJson<InsertSlideWidgetMessage>(message.data);
+						adaptee.AddWebSlide(widgetData.url, widgetData.title);
 						break;
 					case "setParent":
 						Trace.TraceInformation("setParent");
-						var data1 = IpcMessage.ObjectFromJson<SetParentMessage>(message.data);
-						manager.SetParent(data1); 
+						var parentData = IpcMessage.ObjectFromJson<SetParentMessage>(message.data);
+						manager.SetParent(parentData); 
 						break;
 					case "openBrowser":
 						Trace.TraceInformation("openBrowser reached");
-						var data2 = IpcMessage.ObjectFromJson<OpenExternalBrowserMessage>(message.data);
-						manager.OpenExternalBrowser((UrlUtilities.AppRoute) data2.route, data2.urlParams);
+						var browserData = IpcMessage.ObjectFromJson<OpenExternalBrowserMessage>(message.data);
+						manager.OpenExternalBrowser((UrlUtilities.AppRoute) browserData.route, browserData.urlParams);
 						break;
 					case "updatePlaceholdersByBytes":
 						var placeholdersData = IpcMessage.ObjectFromJson<UpdatePlaceholdersByBytesMessage>(message.data);
