@@ -148,17 +148,18 @@ namespace JalvoRio.Performance
         [Conditional("EDGE")]
         private static void OutputMarkerData(SortedDictionary<long, string> perfMarkerData, string subset)
         {
-            List<long> keys = perfMarkerData.Keys.ToList<long>();
+            List<long> keys = perfMarkerData.Keys.ToList();
             long first = keys.First();
             long last = keys.First();
 
             string filename = Path.GetTempPath() + partialName + subset + ".txt";
             foreach (long tick in keys)
             {
-                // Both values are 100-nanosecond ticks, so dividing by 10000 gives milliseconds: a
-                // gap of 25000 ticks shows as 2 ms, because integer division drops the remainder.
-                long totalTicks = (tick - first) / 10000;//ticks in ms
-                long deltaTicks = (tick - last) / 10000;//ticks in ms
+                // Both values are 100-nanosecond ticks, so dividing by TicksPerMillisecond gives
+                // milliseconds: a gap of 25000 ticks shows as 2 ms, because integer division drops
+                // the remainder.
+                long totalTicks = (tick - first) / TimeSpan.TicksPerMillisecond;//ticks in ms
+                long deltaTicks = (tick - last) / TimeSpan.TicksPerMillisecond;//ticks in ms
                 String data = String.Format("{0} | Total: ({1,7}) |   Delta: ({2,7}) | {3}", tick, totalTicks, deltaTicks, perfMarkerData[tick]);
                 File.AppendAllText(filename, data + "\r\n");
                 Trace.TraceInformation(data);

@@ -41,8 +41,7 @@ namespace JalvoRio.PowerPointAdaptee
             if (string.IsNullOrEmpty(jsonStr)) return null;
 
             try {
-                ConfigAppJsonResponse jsonResponse = JsonConvert.DeserializeObject<ConfigAppJsonResponse>(jsonStr);
-                return jsonResponse;
+                return JsonConvert.DeserializeObject<ConfigAppJsonResponse>(jsonStr);
             }
             catch (Exception e)
             {

@@ -257,7 +257,7 @@ namespace JalvoRio.PowerPointAdaptee
                         Trace.TraceInformation("Slide({0}):Shape Left: {1}  - Shape Top: {2} - This deck came from a non-windows machine! A placeholder was discovered and will be tagged as such", slide.Number, shape.Left, shape.Top);
                         // A fresh GUID is used for each shape, so every tagged placeholder gets a
                         // distinct embed id.
-                        shape.Tags.Add("__PE_POLL_EMBED_ID", System.Guid.NewGuid().ToString());
+                        shape.Tags.Add(SlideProxy.PlaceholderTag, System.Guid.NewGuid().ToString());
                     }
                     catch (Exception ex)
                     {

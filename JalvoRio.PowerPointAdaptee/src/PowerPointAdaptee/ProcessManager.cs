@@ -127,7 +127,7 @@ namespace JalvoRio.PowerPointAdaptee
 			get
 			{
 				var path = new Uri(currentWorkingDirectory);
-				return Path.Combine(Path.GetDirectoryName(path.LocalPath.ToString()), PathUtilities.BrowserFolderName);
+				return Path.Combine(Path.GetDirectoryName(path.LocalPath), PathUtilities.BrowserFolderName);
 			}
 		}
 

@@ -136,8 +136,7 @@ namespace JalvoRio.PowerPointAddIn
                 this.GetAttribute(control.Id + "!image", out image);
                 if (image != null)
                 {
-                    stdole.IPictureDisp ret = OleConverter.ImageToPictureDisp(image);
-                    return ret;
+                    return OleConverter.ImageToPictureDisp(image);
                 }
             }
             catch (Exception e)
