@@ -284,13 +284,13 @@ namespace JalvoRio.PowerPointAdaptee
                 var regkey = RegistryKey.OpenBaseKey(hive, RegistryView.Registry32);
                 if (regkey != null)
                 {
-                    var prgmsfiles = regkey.OpenSubKey("Software\\JalvoRio", false);
-                    if (prgmsfiles != null)
+                    var jalvoRioKey = regkey.OpenSubKey("Software\\JalvoRio", false);
+                    if (jalvoRioKey != null)
                     {
                         // The cast throws if InstallDir is not a string value; the catch then
                         // returns an empty string.
-                        toReturn = (string)prgmsfiles.GetValue("InstallDir");
-                        prgmsfiles.Dispose();
+                        toReturn = (string)jalvoRioKey.GetValue("InstallDir");
+                        jalvoRioKey.Dispose();
                     }
 
                     regkey.Dispose();

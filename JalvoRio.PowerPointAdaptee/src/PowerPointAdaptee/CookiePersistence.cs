@@ -14,8 +14,7 @@ namespace JalvoRio.PowerPointAdaptee
 
         public static Cookie RetrieveSessionCookie()
         {
-            var s = settings;
-            return new Cookie(s.cookie_name, s.cookie_value, s.cookie_path, s.cookie_domain);
+            return new Cookie(settings.cookie_name, settings.cookie_value, settings.cookie_path, settings.cookie_domain);
         }
 
         public static void SaveSessionCookie(string value)
