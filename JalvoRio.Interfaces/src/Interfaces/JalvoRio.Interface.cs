@@ -86,7 +86,6 @@ namespace JalvoRio.Interfaces
     using System;
     using System.ComponentModel.Composition;
     using System.ComponentModel.Composition.Hosting;
-    using System.ComponentModel.Composition.Primitives;
     using System.Diagnostics;
     using System.Linq;
     using System.Reflection;
@@ -233,7 +232,7 @@ namespace JalvoRio.Interfaces
                 this.container.ComposeParts(this.directoryCatalog.Parts);
                 // Takes the first IAdaptee export, or null when there is none. Any others are
                 // ignored.
-                this.Adaptee = this.container.GetExports<IAdaptee>().ToList().Count > 0 ? this.container.GetExports<IAdaptee>().ToList()[0].Value : null;
+                this.Adaptee = this.container.GetExports<IAdaptee>().FirstOrDefault()?.Value;
             }
             catch (Exception ex)
             {
